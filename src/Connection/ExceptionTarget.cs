@@ -1,0 +1,8 @@
+namespace Lannetra.Service.Intranet.Connection
+{
+    public enum ExceptionTarget {
+        None,
+        PassThrough,
+        ShowToast
+    }
+}
