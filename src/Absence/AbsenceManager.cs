@@ -26,7 +26,7 @@ namespace Lannetra.Service.Intranet.Absence
 
         public AbsenceManager()
         {
-            Templates.InboxHandlers.Register();
+            Connection.Templates.InboxHandlers.Register();
             Templates.WorkedTimeRequestHandlers.Register();
             Templates.DutyTimesHandlers.Register();
         }

@@ -57,7 +57,7 @@ namespace Lannetra.Service.Intranet.Connection
     #endregion
 
     #region rights
-    public static void CheckRights(string token, string companyId, string employeeId)
+    public static void CheckRights(string token, string companyId = null, string employeeId = null)
     {
       if (string.IsNullOrEmpty(token))
       {

@@ -11,7 +11,7 @@ namespace Lannetra.Service.Intranet.Connection
     /// </summary>
     public class RequestScope : IDisposable
     {
-        public RequestScope(string token, string companyId)
+        public RequestScope(string token, string companyId = null)
         {
             if (token == null)
             {

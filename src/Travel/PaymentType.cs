@@ -30,9 +30,9 @@ namespace Lannetra.Service.Intranet.Travel
       // Only the name and the payer are taken over. All other details of the payment method are
       // dropped.
       this.Name = paymentType.Name;
-      // Company.Value throws if the record leaves Company null. True maps to CompanyDebitor and
-      // false maps to EmployeeCreditor.
-      this.Payer = paymentType.Company.Value ? Payer.CompanyDebitor : Payer.EmployeeCreditor;
+      // Company.Value throws if the record leaves Company null. True maps to Employer and
+      // false maps to Employee.
+      this.Payer = paymentType.Company.Value ? Payer.Employer : Payer.Employee;
     }
 
     /// <summary>

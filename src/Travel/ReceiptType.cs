@@ -70,7 +70,7 @@ namespace Lannetra.Service.Intranet.Travel
       }
 
       // A key of NotAllowed maps to Reduced, the same as Reduced itself. Every other key maps to
-      // Fulltaxable.
+      // Full.
       if (receiptType.TaxKey == TaxKeyType.NotAllowed)
       {
         this.VatType = VatType.Reduced;
@@ -79,7 +79,7 @@ namespace Lannetra.Service.Intranet.Travel
       {
         this.VatType = receiptType.TaxKey == TaxKeyType.Reduced
                    ? VatType.Reduced
-                   : VatType.Fulltaxable;
+                   : VatType.Full;
       }
     }
 

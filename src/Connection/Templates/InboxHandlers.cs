@@ -6,6 +6,7 @@ using System.IO;
 using System.Runtime.Serialization.Json;
 using System.Text;
 using VALVAVEL.Core.Diagnostics;
+using LoggingV4 = VALVAVEL.Core.Diagnostics.LoggingV4;
 
 namespace Lannetra.Service.Intranet.Connection.Templates
 {
@@ -185,6 +186,7 @@ namespace Lannetra.Service.Intranet.Connection.Templates
                     LoggingV4.Log<ConnectionManager>.Error(CultureInfo.InvariantCulture, path, ex);
                 }
             }
+            inboxItems.Sort();
             return SecureHttp.SecureHttpImpl.SerializeToJson(inboxItems);
         }
 

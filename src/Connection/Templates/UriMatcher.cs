@@ -15,7 +15,7 @@ namespace Lannetra.Service.Intranet.Connection.Templates
         public UriMatcher(string pattern, Func<UriTemplateMatch, NameValueCollection, string> funcHandler)
         {
             this.Handler = funcHandler;
-            this.template = new UriTemplate(pattern);
+            this.template = new UriTemplate(pattern.TrimEnd('?'));
         }
 
         public bool Match(string[] urlParts, out string result)

@@ -1,0 +1,57 @@
+-- Absence module of the company database: superiors and communication, departments, representatives, absence types, absences
+-- with substitutes, company options, work profiles, duty times and working-time requests (Sollzeitanträge).
+CREATE TABLE EMPLOYEE_DETAIL (EMPLOYEE_ID INTEGER PRIMARY KEY, SUPERIOR_ID INTEGER NULL, COMPANY_TEL TEXT, COMPANY_EMAIL TEXT);
+CREATE TABLE DEPARTMENT (ID INTEGER PRIMARY KEY, NAME TEXT NOT NULL);
+CREATE TABLE DEPARTMENT_MEMBER (DEPARTMENT_ID INTEGER NOT NULL, EMPLOYEE_ID INTEGER NOT NULL, PRIMARY KEY (DEPARTMENT_ID, EMPLOYEE_ID));
+CREATE TABLE REPRESENTATIVE (EMPLOYEE_ID INTEGER NOT NULL, REPRESENTATIVE_ID INTEGER NOT NULL, PRIMARY KEY (EMPLOYEE_ID, REPRESENTATIVE_ID));
+-- ONLINE = 1: released for online requests
+CREATE TABLE ABSENCE_TYPE (ID INTEGER PRIMARY KEY, NAME TEXT NOT NULL, ONLINE INTEGER NOT NULL DEFAULT 0);
+-- BOOKING_TYPE: 0 full days, 1 half days, 2 hours
+CREATE TABLE ABSENCE (ID INTEGER PRIMARY KEY, EMPLOYEE_ID INTEGER NOT NULL, ABSENCE_TYPE_ID INTEGER NOT NULL, DATE_FROM TEXT NOT NULL, DATE_TO TEXT NOT NULL, BOOKING_TYPE INTEGER NOT NULL DEFAULT 0);
+-- STATUS: 0 open, 1 accepted, 2 declined
+CREATE TABLE ABSENCE_SUBSTITUTE (ABSENCE_ID INTEGER NOT NULL, SUBSTITUTE_ID INTEGER NOT NULL, DATE_FROM TEXT NOT NULL, DATE_TO TEXT NOT NULL, STATUS INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE COMPANY_OPTION (MY_CENTER_ACTIVE INTEGER NOT NULL, MY_CENTER_GRUP_MEMBERS_ONLY_VISABILITY_LIMIT INTEGER NOT NULL, IS_PAUSEN_AUTOMATIC_MODE INTEGER NOT NULL, PERS_DEPT_EMAIL TEXT);
+-- target minutes per weekday while the profile is valid (VALID_TO NULL: open end)
+CREATE TABLE WORK_PROFILE (ID INTEGER PRIMARY KEY, EMPLOYEE_ID INTEGER NOT NULL, VALID_FROM TEXT NOT NULL, VALID_TO TEXT NULL,
+  MONDAY INTEGER NOT NULL, TUESDAY INTEGER NOT NULL, WEDNESDAY INTEGER NOT NULL, THURSDAY INTEGER NOT NULL, FRIDAY INTEGER NOT NULL, SATURDAY INTEGER NOT NULL, SUNDAY INTEGER NOT NULL);
+-- one duty time per employee and day, times as HH:mm
+CREATE TABLE DUTY_TIME (EMPLOYEE_ID INTEGER NOT NULL, DAY TEXT NOT NULL, BEGIN_TIME TEXT NOT NULL, END_TIME TEXT NOT NULL, PAUSE_MINUTES INTEGER NOT NULL DEFAULT 0, PRIMARY KEY (EMPLOYEE_ID, DAY));
+-- STATUS_ID: 0 ohne Antrag, 1 beantragt, 2 genehmigt, 3 abgelehnt
+CREATE TABLE SOLLZEIT_ANTRAG (GUID TEXT PRIMARY KEY, MITARBEITER_ID INTEGER NOT NULL, VORGESETZTER_ID INTEGER NOT NULL, VON TEXT NOT NULL, BIS TEXT NOT NULL,
+  STATUS_ID INTEGER NOT NULL, ERSTELLT_AM TEXT NOT NULL, GEAENDERT_AM TEXT NOT NULL, USER_ERSTELLT TEXT, USER_GEAENDERT TEXT);
+
+-- Hanna leads Anna, Bernd, Frieda and Gustav (who left); Ida (user ida) left the company in 2023
+INSERT INTO EMPLOYEE VALUES (11, '1011', 'Hanna', 'Hoff', 11), (12, '1012', 'Ida', 'Iske', 12);
+INSERT INTO LX_MIT_EINAUSTR VALUES (11, '2010-01-01', NULL), (12, '2019-01-01', '2023-06-30');
+INSERT INTO EMPLOYEE_DETAIL VALUES (1, 11, '089 1234-11', 'anna.albers@muster.example'), (2, 11, '089 1234-20', 'bernd.brandt@muster.example'),
+  (3, 2, '089 1234-31', 'dora.dietz@muster.example'), (4, 2, '089 1234-32', NULL), (5, 3, '089 1234-50', 'emil.engel@muster.example'),
+  (6, 11, '089 1234-60', 'frieda.fuchs@muster.example'), (7, 11, NULL, NULL), (11, NULL, '089 1234-10', 'hanna.hoff@muster.example'), (12, 11, NULL, NULL);
+
+-- Anna's colleagues in Vertrieb are Bernd, Frieda, Hanna and Gustav (not employed any more); Verwaltung and Lager are not hers
+INSERT INTO DEPARTMENT VALUES (1, 'Vertrieb'), (2, 'Verwaltung'), (3, 'Lager');
+INSERT INTO DEPARTMENT_MEMBER VALUES (1, 1), (1, 2), (1, 6), (1, 7), (1, 11), (2, 2), (2, 3), (2, 4), (3, 5);
+
+-- Anna's representatives: Frieda and Gustav (not employed any more)
+INSERT INTO REPRESENTATIVE VALUES (1, 6), (1, 7), (6, 1), (2, 3);
+
+INSERT INTO ABSENCE_TYPE VALUES (1, 'Urlaub', 1), (2, 'Krankheit', 0), (3, 'Gleitzeit', 1), (4, 'Sonderurlaub', 0);
+
+-- on 2024-07-08 Frieda (since 07-01) and Bernd are absent in Vertrieb; Bernd, Frieda's second substitute, is absent himself until 07-09;
+-- Emil (Lager) is ill on 07-03/04
+INSERT INTO ABSENCE VALUES (1, 6, 1, '2024-07-01', '2024-07-12', 0), (2, 2, 3, '2024-07-08', '2024-07-09', 1), (3, 1, 1, '2024-08-05', '2024-08-16', 0),
+  (4, 5, 2, '2024-07-03', '2024-07-04', 0);
+INSERT INTO ABSENCE_SUBSTITUTE VALUES (1, 1, '2024-07-01', '2024-07-05', 1), (1, 2, '2024-07-08', '2024-07-12', 0), (3, 6, '2024-08-05', '2024-08-16', 1);
+
+INSERT INTO COMPANY_OPTION VALUES (1, 0, 1, 'personal@muster.example');
+
+-- Anna: 8 hours Monday to Friday since 2024-06-03; Bernd: 6 hours Monday to Thursday; Gustav's profile ended
+INSERT INTO WORK_PROFILE VALUES (1, 1, '2024-06-03', NULL, 480, 480, 480, 480, 480, 0, 0), (2, 2, '2024-01-01', NULL, 360, 360, 360, 360, 0, 0, 0),
+  (3, 7, '2012-01-01', '2022-12-31', 480, 480, 480, 480, 480, 0, 0);
+
+-- Anna's first week: +30, -30, +15, 0, -120 minutes (balance -105 on 2024-06-07)
+INSERT INTO DUTY_TIME VALUES (1, '2024-06-03', '08:00', '17:00', 30), (1, '2024-06-04', '08:00', '16:00', 30), (1, '2024-06-05', '07:30', '16:30', 45),
+  (1, '2024-06-06', '08:00', '16:30', 30), (1, '2024-06-07', '08:00', '14:00', 0);
+
+-- Anna asked Hanna to confirm June 2024; Frieda's request for May was approved by Hanna
+INSERT INTO SOLLZEIT_ANTRAG VALUES ('a1b2c3d4e5f60718293a4b5c6d7e8f90', 1, 11, '2024-06-01', '2024-06-30', 1, '2024-07-01 09:00:00', '2024-07-01 09:00:00', 'anna', 'anna'),
+  ('0f9e8d7c6b5a49382716051f2e3d4c5b', 6, 11, '2024-05-01', '2024-05-31', 2, '2024-06-01 10:00:00', '2024-06-03 08:15:00', 'frieda', 'hanna');

@@ -1,0 +1,2 @@
+-- Documents (attachments) registered with absence requests of the company.
+CREATE TABLE ABSENCE_DOCUMENT (ID INTEGER PRIMARY KEY, ITEM_ID TEXT NOT NULL, ANTRAG_ID TEXT, PATH TEXT NOT NULL, FILE_NAME TEXT NOT NULL);
