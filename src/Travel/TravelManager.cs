@@ -21,6 +21,7 @@ using System.Web;
 using Lannetra.Service.Intranet.Connection;
 using Lannetra.Service.Intranet.Connection.Templates;
 using Lannetra.Service.Intranet.SecureHttp;
+using static Lannetra.Service.Intranet.SecureHttp.SecureHttpImpl;
 using Lannetra.Service.Intranet.Absence.Templates;
 
 namespace Lannetra.Service.Intranet.Travel
@@ -1271,31 +1272,31 @@ namespace Lannetra.Service.Intranet.Travel
 
                 Dictionary<string, string> parameters;
 
-                if (SecureHttpImpl.WebGetMatch(url, "/{token}/companies", out parameters))
+                if (WebGetMatch(url, "/{token}/companies", out parameters))
                 {
                     content = SecureHttpImpl.SerializeToJson(GetCompanyList(parameters["token"]));
                 }
-                else if (SecureHttpImpl.WebGetMatch(url, "/healthcheck", out parameters))
+                else if (WebGetMatch(url, "/healthcheck", out parameters))
                 {
                     content = SecureHttpImpl.SerializeToJson(new PingResult() { Version = this.Version, Date = DateTime.Now });
                 }
-                else if (SecureHttpImpl.WebGetMatch(url, "/{token}/companies/{companyId}/employees", out parameters))
+                else if (WebGetMatch(url, "/{token}/companies/{companyId}/employees", out parameters))
                 {
                     content = SecureHttpImpl.SerializeToJson(GetEmployeeList(parameters["token"], parameters["companyId"]));
                 }
-                else if (SecureHttpImpl.WebGetMatch(url, "/{token}/companies/{companyId}/employees/{employeeId}", out parameters))
+                else if (WebGetMatch(url, "/{token}/companies/{companyId}/employees/{employeeId}", out parameters))
                 {
                     content = SecureHttpImpl.SerializeToJson(GetEmployee(parameters["token"], parameters["companyId"], parameters["employeeId"]));
                 }
-                else if (SecureHttpImpl.WebGetMatch(url, "/{token}/companies/{companyId}/employees/{employeeId}/trips", out parameters))
+                else if (WebGetMatch(url, "/{token}/companies/{companyId}/employees/{employeeId}/trips", out parameters))
                 {
                     content = SecureHttpImpl.SerializeToJson(GetTripList(parameters["token"], parameters["companyId"], parameters["employeeId"]));
                 }
-                else if (SecureHttpImpl.WebGetMatch(url, "/{token}/companies/{companyId}/employees/{employeeId}/trips/{tripId}", out parameters))
+                else if (WebGetMatch(url, "/{token}/companies/{companyId}/employees/{employeeId}/trips/{tripId}", out parameters))
                 {
                     content = SecureHttpImpl.SerializeToJson(GetTrip(parameters["token"], parameters["companyId"], parameters["employeeId"], parameters["tripId"]));
                 }
-                else if (SecureHttpImpl.WebGetMatch(url, "/{token}/companies/{companyId}/employees/{employeeId}/trips/{beginn}/{ende}", out parameters))
+                else if (WebGetMatch(url, "/{token}/companies/{companyId}/employees/{employeeId}/trips/{beginn}/{ende}", out parameters))
                 {
                     DateTime beginn;
                     DateTime ende;
@@ -1306,7 +1307,7 @@ namespace Lannetra.Service.Intranet.Travel
                         content = SecureHttpImpl.SerializeToJson(GetTrips(parameters["token"], parameters["companyId"], parameters["employeeId"], beginn, ende));
                     }
                 }
-                else if (SecureHttpImpl.WebGetMatch(url, "/{token}/companies/{companyId}/employees/{employeeId}/trip/new?personnelNumber={personnelNumber}&trip={trip}", out parameters))
+                else if (WebGetMatch(url, "/{token}/companies/{companyId}/employees/{employeeId}/trip/new?personnelNumber={personnelNumber}&trip={trip}", out parameters))
                 {
                     DataContractJsonSerializer dataContractJsonSerializer = new DataContractJsonSerializer(typeof(Trip));
                     using (MemoryStream stream = new MemoryStream(Encoding.UTF8.GetBytes(parameters["trip"])))
@@ -1315,7 +1316,7 @@ namespace Lannetra.Service.Intranet.Travel
                         content = SecureHttpImpl.SerializeToJson(SaveNewTrip(parameters["token"], parameters["companyId"], parameters["employeeId"], parameters["personnelNumber"], trip));
                     }
                 }
-                else if (SecureHttpImpl.WebGetMatch(url, "/{token}/companies/{companyId}/employees/{employeeId}/trip/save?trip={trip}", out parameters))
+                else if (WebGetMatch(url, "/{token}/companies/{companyId}/employees/{employeeId}/trip/save?trip={trip}", out parameters))
                 {
                     DataContractJsonSerializer dataContractJsonSerializer = new DataContractJsonSerializer(typeof(Trip));
                     using (MemoryStream stream = new MemoryStream(Encoding.UTF8.GetBytes(parameters["trip"])))
@@ -1324,15 +1325,15 @@ namespace Lannetra.Service.Intranet.Travel
                         content = SecureHttpImpl.SerializeToJson(UpdateTrip(parameters["token"], parameters["companyId"], parameters["employeeId"], trip));
                     }
                 }
-                else if (SecureHttpImpl.WebGetMatch(url, "/{token}/companies/{companyId}/receiptTypes/", out parameters))
+                else if (WebGetMatch(url, "/{token}/companies/{companyId}/receiptTypes/", out parameters))
                 {
                     content = SecureHttpImpl.SerializeToJson(GetReceiptTypeList(parameters["token"], parameters["companyId"]));
                 }
-                else if (SecureHttpImpl.WebGetMatch(url, "/{token}/companies/{companyId}/paymentTypes/", out parameters))
+                else if (WebGetMatch(url, "/{token}/companies/{companyId}/paymentTypes/", out parameters))
                 {
                     content = SecureHttpImpl.SerializeToJson(GetPaymentTypeList(parameters["token"], parameters["companyId"]));
                 }
-                else if (SecureHttpImpl.WebGetMatch(url, "/{token}/companies/{companyId}/employees/{employeeId}/trip/updateHotelReceipts?trip={trip}", out parameters))
+                else if (WebGetMatch(url, "/{token}/companies/{companyId}/employees/{employeeId}/trip/updateHotelReceipts?trip={trip}", out parameters))
                 {
                     DataContractJsonSerializer dataContractJsonSerializer = new DataContractJsonSerializer(typeof(Trip));
                     using (MemoryStream stream = new MemoryStream(Encoding.UTF8.GetBytes(parameters["trip"])))
@@ -1342,15 +1343,15 @@ namespace Lannetra.Service.Intranet.Travel
                         content = SecureHttpImpl.SerializeToJson("ok");
                     }
                 }
-                else if (SecureHttpImpl.WebGetMatch(url, "/{token}/companies/{companyId}/travelExpensesOptions/", out parameters))
+                else if (WebGetMatch(url, "/{token}/companies/{companyId}/travelExpensesOptions/", out parameters))
                 {
                     content = SecureHttpImpl.SerializeToJson(GetTravelExpensesOptions(parameters["token"], parameters["companyId"]));
                 }
-                else if (SecureHttpImpl.WebGetMatch(url, "/{token}/companies/{companyId}/validTaxRates/", out parameters))
+                else if (WebGetMatch(url, "/{token}/companies/{companyId}/validTaxRates/", out parameters))
                 {
                     content = SecureHttpImpl.SerializeToJson(GetTaxRates(parameters["token"], parameters["companyId"]));
                 }
-                else if (SecureHttpImpl.WebGetMatch(url, "/{token}/companies/{companyId}/validTaxRates?departureDate={departureDate}", out parameters))
+                else if (WebGetMatch(url, "/{token}/companies/{companyId}/validTaxRates?departureDate={departureDate}", out parameters))
                 {
                     var result = default(TravelExpensesTaxRates);
 
@@ -1362,11 +1363,11 @@ namespace Lannetra.Service.Intranet.Travel
 
                     content = SecureHttpImpl.SerializeToJson(result);
                 }
-                else if (SecureHttpImpl.WebGetMatch(url, "/{token}/companies/{companyId}/bookingStatusList/", out parameters))
+                else if (WebGetMatch(url, "/{token}/companies/{companyId}/bookingStatusList/", out parameters))
                 {
                     content = SecureHttpImpl.SerializeToJson(GetTravelExpensesBookingStatusList(parameters["token"], parameters["companyId"]));
                 }
-                else if (SecureHttpImpl.WebGetMatch(url, "/{token}/companies/{companyId}/employees/{employeeId}/trip/checkOverlappingTrips?trip={trip}", out parameters))
+                else if (WebGetMatch(url, "/{token}/companies/{companyId}/employees/{employeeId}/trip/checkOverlappingTrips?trip={trip}", out parameters))
                 {
                     DataContractJsonSerializer dataContractJsonSerializer = new DataContractJsonSerializer(typeof(Trip));
                     using (MemoryStream stream = new MemoryStream(Encoding.UTF8.GetBytes(parameters["trip"])))
@@ -1375,15 +1376,15 @@ namespace Lannetra.Service.Intranet.Travel
                         content = SecureHttpImpl.SerializeToJson(CheckOverlappingTrips(parameters["token"], parameters["companyId"], parameters["employeeId"], trip));
                     }
                 }
-                else if (SecureHttpImpl.WebGetMatch(url, "/{token}/companies/{companyId}/cars/", out parameters))
+                else if (WebGetMatch(url, "/{token}/companies/{companyId}/cars/", out parameters))
                 {
                     content = SecureHttpImpl.SerializeToJson(GetTravelExpensesCars(parameters["token"], parameters["companyId"]));
                 }
-                else if (SecureHttpImpl.WebGetMatch(url, "/{token}/companies/{companyId}/travelExpensesAppOptions/", out parameters))
+                else if (WebGetMatch(url, "/{token}/companies/{companyId}/travelExpensesAppOptions/", out parameters))
                 {
                     content = SecureHttpImpl.SerializeToJson(GetTravelExpensesAppOptions(parameters["token"], parameters["companyId"]));
                 }
-                else if (SecureHttpImpl.WebGetMatch(url, "/{token}/companies/{companyId}/nextSynchronizedReceiptNumber?departureDate={departureDate}", out parameters))
+                else if (WebGetMatch(url, "/{token}/companies/{companyId}/nextSynchronizedReceiptNumber?departureDate={departureDate}", out parameters))
                 {
                     string receiptNumber = "0";
 
@@ -1394,7 +1395,7 @@ namespace Lannetra.Service.Intranet.Travel
                     }
                     content = SecureHttpImpl.SerializeToJson(receiptNumber);
                 }
-                else if (SecureHttpImpl.WebGetMatch(url, "/{token}/companies/{companyId}/foreignCountries?departureDate={departureDate}&expenseGroupId={expenseGroupId}&isCity={isCity}", out parameters))
+                else if (WebGetMatch(url, "/{token}/companies/{companyId}/foreignCountries?departureDate={departureDate}&expenseGroupId={expenseGroupId}&isCity={isCity}", out parameters))
                 {
                     IList<TravelExpensesForeignCountry> foreignCountries = null;
 
@@ -1412,7 +1413,7 @@ namespace Lannetra.Service.Intranet.Travel
 
                     content = SecureHttpImpl.SerializeToJson(foreignCountries);
                 }
-                else if (SecureHttpImpl.WebGetMatch(url, "/{token}/companies/{companyId}/foreignCurrencies?receiptDate={receiptDate}", out parameters))
+                else if (WebGetMatch(url, "/{token}/companies/{companyId}/foreignCurrencies?receiptDate={receiptDate}", out parameters))
                 {
                     IList<TravelExpensesForeignCurrency> foreignCurrencies = null;
 
@@ -1425,7 +1426,7 @@ namespace Lannetra.Service.Intranet.Travel
 
                     content = SecureHttpImpl.SerializeToJson(foreignCurrencies);
                 }
-                else if (SecureHttpImpl.WebGetMatch(url, "/{token}/companies/{companyId}/updateCurrencyExchangeRate?currencyFromId={currencyFromId}&currencyToId={currencyToId}&newExchangeRate={newExchangeRate}", out parameters))
+                else if (WebGetMatch(url, "/{token}/companies/{companyId}/updateCurrencyExchangeRate?currencyFromId={currencyFromId}&currencyToId={currencyToId}&newExchangeRate={newExchangeRate}", out parameters))
                 {
                     TravelExpensesCurrencyExchangeRate result = null;
 
@@ -1443,24 +1444,24 @@ namespace Lannetra.Service.Intranet.Travel
                     }
                     content = SecureHttpImpl.SerializeToJson(result);
                 }
-                else if (SecureHttpImpl.WebGetMatch(url, "/{token}/companies/{companyId}/employees/{employeeId}/travelExpensesRequestsByEmployee", out parameters))
+                else if (WebGetMatch(url, "/{token}/companies/{companyId}/employees/{employeeId}/travelExpensesRequestsByEmployee", out parameters))
                 {
                     content = SecureHttpImpl.SerializeToJson(GetTravelExpensesRequestsByEmployee(parameters["token"], parameters["companyId"], parameters["employeeId"]));
                 }
-                else if (SecureHttpImpl.WebGetMatch(url, "/{token}/companies/{companyId}/textControlsLength", out parameters))
+                else if (WebGetMatch(url, "/{token}/companies/{companyId}/textControlsLength", out parameters))
                 {
                     content = SecureHttpImpl.SerializeToJson(GetDatabaseColumnSizes(parameters["token"], parameters["companyId"]));
                 }
-                else if (SecureHttpImpl.WebGetMatch(url, "/{token}/companies/{companyId}/employees/{employeeId}/trips/{tripId}/documents/{fileName}?contents={content}", out parameters))
+                else if (WebGetMatch(url, "/{token}/companies/{companyId}/employees/{employeeId}/trips/{tripId}/documents/{fileName}?contents={content}", out parameters))
                 {
                     content = SecureHttpImpl.SerializeToJson(SaveTravelDocument(parameters["token"], parameters["companyId"], parameters["employeeId"], parameters["tripId"], parameters["fileName"], parameters["content"]));
                 }
-                else if (SecureHttpImpl.WebGetMatch(url, "/{token}/companies/{companyId}/employees/{employeeId}/trips/{tripId}/documents?delete={fileName}", out parameters))
+                else if (WebGetMatch(url, "/{token}/companies/{companyId}/employees/{employeeId}/trips/{tripId}/documents?delete={fileName}", out parameters))
                 {
                     content = SecureHttpImpl.SerializeToJson(DeleteTravelDocument(parameters["token"], parameters["companyId"], parameters["employeeId"], parameters["tripId"], parameters["fileName"]));
                 }
                 // über den WebGet Controller geht ja gar kein MemoryStream, sondern nur der String des Speicherortes.
-                else if (SecureHttpImpl.WebGetMatch(url, "/{token}/companies/{companyId}/employees/{employeeId}/trips/{tripId}/documents/{fileName}", out parameters))
+                else if (WebGetMatch(url, "/{token}/companies/{companyId}/employees/{employeeId}/trips/{tripId}/documents/{fileName}", out parameters))
                 {
                     return LoadTravelDocument(parameters["token"], parameters["companyId"], parameters["employeeId"], parameters["tripId"], parameters["fileName"]);
                 }

@@ -52,27 +52,39 @@ namespace Backend.Tests
         }
 
         /// <summary>
-        /// Calls the manager's WCF host as a client would. Host and client run on threads of their own: Mono's WCF leaves a
+        /// Calls the manager's WCF host as a client would. Host and client run on a thread of their own: Mono's WCF leaves a
         /// finished transaction scope on the thread that opens a host or channel.
         /// </summary>
+        private static int _wcfPort = 9110;
+
         public static TResult Wcf<TContract, TResult>(Func<TContract, TResult> call)
         {
             object manager = typeof(TContract) == typeof(IAbsenceManager) ? (object)Absence : Travel;
-            string address = "http://localhost:9101/" + typeof(TContract).Name;
-            return System.Threading.Tasks.Task.Run(() =>
+            string address = "http://localhost:" + System.Threading.Interlocked.Increment(ref _wcfPort) + "/" + typeof(TContract).Name;
+            TResult result = default(TResult);
+            Exception error = null;
+            var thread = new System.Threading.Thread(() =>
             {
                 var host = Lannetra.Service.Intranet.Program.StartHost(manager, typeof(TContract), address);
                 var factory = new System.ServiceModel.ChannelFactory<TContract>(new System.ServiceModel.BasicHttpBinding(), address);
                 try
                 {
-                    return call(factory.CreateChannel());
+                    result = call(factory.CreateChannel());
+                }
+                catch (Exception ex)
+                {
+                    error = ex;
                 }
                 finally
                 {
                     factory.Abort();
                     host.Close();
                 }
-            }).Result;
+            });
+            thread.Start();
+            thread.Join();
+            if (error != null) throw new AggregateException(error);
+            return result;
         }
 
         /// <summary>Logs the user in through the login URL and returns the session token ("" when refused).</summary>

@@ -1,11 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.Serialization.Json;
-using System.ServiceModel;
 using System.Text;
 using System.Text.RegularExpressions;
-using Lannetra.Service.Intranet;
+using Lannetra.Service.Intranet.Connection;
 using Lannetra.Service.Intranet.Travel;
 using Xunit;
 
@@ -50,9 +50,9 @@ namespace Backend.Tests
         [Fact]
         public void CompaniesAreEmptyBehindLicenceChecksAndListedForTheApp()
         {
-            Assert.Equal("[]", Get("/" + Token() + "/companies"));
             string token = Token();
-            var companies = OnWcfHost(9102, client => client.GetCompanyListForApp(token));
+            Assert.Equal("[]", Get("/" + token + "/companies"));
+            var companies = TestBackend.Wcf<ITravelManager, IList<CompanyBase>>(client => client.GetCompanyListForApp(token));
             Assert.Equal(new[] { "1" }, companies.Select(c => c.Id));
         }
 
@@ -261,43 +261,12 @@ namespace Backend.Tests
             string token = Token();
             object before = CompanyScalar("SELECT COUNT(*) FROM RK_REISE");
             TripBase trip = ReadTripBase();
-            OnWcfHost(9103, client =>
+            TestBackend.Wcf<ITravelManager, int>(client =>
             {
                 client.SaveNewTripBase(token, "1", "1", trip);
                 return 0;
             });
             Assert.Equal(before, CompanyScalar("SELECT COUNT(*) FROM RK_REISE"));
-        }
-
-        /// <summary>Calls the travel manager through a WCF host of its own, all on a thread of its own: closing a ServiceHost leaves
-        /// Mono's TransactionScope completed on the calling thread, after which no SQLite connection opens there.</summary>
-        private static T OnWcfHost<T>(int port, Func<ITravelManager, T> call)
-        {
-            string address = "http://localhost:" + port + "/reisekosten";
-            T result = default(T);
-            Exception error = null;
-            var thread = new System.Threading.Thread(() =>
-            {
-                ServiceHost host = Program.StartHost(TestBackend.Travel, typeof(ITravelManager), address);
-                try
-                {
-                    var factory = new ChannelFactory<ITravelManager>(new BasicHttpBinding(), address);
-                    result = call(factory.CreateChannel());
-                    factory.Close();
-                }
-                catch (Exception ex)
-                {
-                    error = ex;
-                }
-                finally
-                {
-                    host.Close();
-                }
-            });
-            thread.Start();
-            thread.Join();
-            if (error != null) throw error;
-            return result;
         }
 
         private static TripBase ReadTripBase()

@@ -36,7 +36,7 @@ namespace Lannetra.AbsentTimes.Internal.Generated.Lx
 
         public void SetInternetRelayCredentialsNew(InternetRelayCredentials credentials)
         {
-            Db.Execute("Global", "INSERT OR REPLACE INTO RELAY_CREDENTIALS (KIND, TENANT_ID) VALUES ('new', @p0)", credentials?.TenantId);
+            Db.Execute("Global", "INSERT OR REPLACE INTO RELAY_CREDENTIALS (KIND, TENANT_ID) VALUES (@p0, @p1)", "new", credentials?.TenantId);
         }
 
         public void SetMyCenterEncryptionData(MyCenterEncryptionData data)
