@@ -20,7 +20,6 @@ namespace VALVAVEL.Core.Diagnostics.LoggingV4
 
         private static void Write(string level, string message, Exception exception)
         {
-            if (level == "DEBUG" && Environment.GetEnvironmentVariable("BACKEND_DEBUG") == null) return;
             Console.Error.WriteLine("{0:HH:mm:ss} {1} {2}: {3}{4}", DateTime.Now, level, typeof(T).Name, message, exception == null ? string.Empty : " " + exception.Message);
         }
     }
