@@ -1,7 +1,5 @@
-using System.IO;
 using System.Text.RegularExpressions;
 using System.Web;
-using Mono.Data.Sqlite;
 using Xunit;
 
 namespace Backend.Tests
@@ -11,17 +9,6 @@ namespace Backend.Tests
     {
         private static string Get(string token, string path) => TestBackend.Absence.WebGet("/" + token + "/companies/1" + path);
 
-        /// <summary>Runs SQL on company 1's database (tests change a company option and set it back).</summary>
-        private static void CompanySql(string sql)
-        {
-            using (var connection = new SqliteConnection("Data Source=" + Path.Combine(TestBackend.DatabasePath, "F1", "LxCompany.db")))
-            using (var command = new SqliteCommand(sql, connection))
-            {
-                connection.Open();
-                command.ExecuteNonQuery();
-            }
-        }
-
         [Fact]
         public void CompanyListsEndEmptyBehindLicenceAndInactiveFollowsOption()
         {
@@ -29,14 +16,14 @@ namespace Backend.Tests
             Assert.Equal("[]", TestBackend.Absence.WebGet("/" + token + "/companies"));
             Assert.Equal("[]", TestBackend.Absence.WebGet("/" + token + "/companies/serviceBus"));
             Assert.Equal("{\"Answer\":\"no\"}", Get(token, "/checkIfComapanyIsInactive"));
-            CompanySql("UPDATE COMPANY_OPTION SET MY_CENTER_ACTIVE = 0");
+            TestBackend.CompanyScalar("UPDATE COMPANY_OPTION SET MY_CENTER_ACTIVE = 0");
             try
             {
                 Assert.Equal("{\"Answer\":\"yes\"}", Get(token, "/checkIfComapanyIsInactive"));
             }
             finally
             {
-                CompanySql("UPDATE COMPANY_OPTION SET MY_CENTER_ACTIVE = 1");
+                TestBackend.CompanyScalar("UPDATE COMPANY_OPTION SET MY_CENTER_ACTIVE = 1");
             }
         }
 
@@ -106,14 +93,14 @@ namespace Backend.Tests
             var own = Get(token, "/employees/1/department");
             Assert.Contains("\"Name\":\"Vertrieb\"", own);
             Assert.DoesNotContain("Lager", own);
-            CompanySql("UPDATE COMPANY_OPTION SET MY_CENTER_GRUP_MEMBERS_ONLY_VISABILITY_LIMIT = 1");
+            TestBackend.CompanyScalar("UPDATE COMPANY_OPTION SET MY_CENTER_GRUP_MEMBERS_ONLY_VISABILITY_LIMIT = 1");
             try
             {
                 Assert.Equal(own, Get(token, "/departments"));
             }
             finally
             {
-                CompanySql("UPDATE COMPANY_OPTION SET MY_CENTER_GRUP_MEMBERS_ONLY_VISABILITY_LIMIT = 0");
+                TestBackend.CompanyScalar("UPDATE COMPANY_OPTION SET MY_CENTER_GRUP_MEMBERS_ONLY_VISABILITY_LIMIT = 0");
             }
         }
 

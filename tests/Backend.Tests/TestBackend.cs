@@ -32,10 +32,15 @@ namespace Backend.Tests
 
         public static string DatabasePath => Path.Combine(Root, "Datenbank");
 
-        /// <summary>A value read from the global database of the installation.</summary>
-        public static object GlobalScalar(string sql)
+        /// <summary>Runs SQL on the global database of the installation and returns the first value.</summary>
+        public static object GlobalScalar(string sql) => Scalar(Path.Combine(DatabasePath, "LEXGLOBAL.db"), sql);
+
+        /// <summary>Runs SQL on the database of company 1 and returns the first value.</summary>
+        public static object CompanyScalar(string sql) => Scalar(Path.Combine(DatabasePath, "F1", "LxCompany.db"), sql);
+
+        private static object Scalar(string databaseFile, string sql)
         {
-            using (var connection = new Mono.Data.Sqlite.SqliteConnection("Data Source=" + Path.Combine(DatabasePath, "LEXGLOBAL.db")))
+            using (var connection = new Mono.Data.Sqlite.SqliteConnection("Data Source=" + databaseFile))
             using (var command = connection.CreateCommand())
             {
                 connection.Open();

@@ -109,7 +109,7 @@ namespace Backend.Tests
             Assert.Contains("\"ForeignCurrencyRate\":null,\"ForeignCurrencyShortName\":\"CHF\",\"Status\":1", Get(company + "/foreignCurrencies?receiptDate=01.02.2025"));
             Assert.Equal("{\"CurrencyFromId\":3,\"CurrencyToId\":1,\"ExchangeRate\":1.1,\"Unit\":1}",
                 Get(company + "/updateCurrencyExchangeRate?currencyFromId=3&currencyToId=1&newExchangeRate=1.1"));
-            Assert.Equal(1.1, CompanyScalar("SELECT EXCHANGE_RATE FROM CURRENCY_EXCHANGE_RATE WHERE CURRENCY_FROM_ID = 3"));
+            Assert.Equal(1.1, TestBackend.CompanyScalar("SELECT EXCHANGE_RATE FROM CURRENCY_EXCHANGE_RATE WHERE CURRENCY_FROM_ID = 3"));
             Assert.Equal("null", Get(company + "/updateCurrencyExchangeRate?currencyFromId=9&currencyToId=1&newExchangeRate=2"));
         }
 
@@ -174,8 +174,8 @@ namespace Backend.Tests
             Assert.DoesNotContain(removed, longer.Receipts.Select(r => r.Id));
 
             Get(save + Uri.EscapeDataString(TripJson(trip.Id, day, day.AddHours(9), 1, ReceiptJson(kept, 2, 12.5m, null, day))));
-            Assert.Equal(1L, CompanyScalar("SELECT COUNT(*) FROM RK_TAG WHERE TRAVEL_ID = " + trip.Id));
-            Assert.Equal(1L, CompanyScalar("SELECT COUNT(*) FROM RK_BELEG WHERE TRAVEL_ID = " + trip.Id));
+            Assert.Equal(1L, TestBackend.CompanyScalar("SELECT COUNT(*) FROM RK_TAG WHERE TRAVEL_ID = " + trip.Id));
+            Assert.Equal(1L, TestBackend.CompanyScalar("SELECT COUNT(*) FROM RK_BELEG WHERE TRAVEL_ID = " + trip.Id));
         }
 
         [Fact]
@@ -259,14 +259,14 @@ namespace Backend.Tests
         public void WcfSaveNewTripBaseStoresNoTrip()
         {
             string token = Token();
-            object before = CompanyScalar("SELECT COUNT(*) FROM RK_REISE");
+            object before = TestBackend.CompanyScalar("SELECT COUNT(*) FROM RK_REISE");
             TripBase trip = ReadTripBase();
             TestBackend.Wcf<ITravelManager, int>(client =>
             {
                 client.SaveNewTripBase(token, "1", "1", trip);
                 return 0;
             });
-            Assert.Equal(before, CompanyScalar("SELECT COUNT(*) FROM RK_REISE"));
+            Assert.Equal(before, TestBackend.CompanyScalar("SELECT COUNT(*) FROM RK_REISE"));
         }
 
         private static TripBase ReadTripBase()
@@ -274,18 +274,6 @@ namespace Backend.Tests
             using (var stream = new MemoryStream(Encoding.UTF8.GetBytes("{\"Id\":\"0\",\"Purpose\":\"Kunde\",\"Type\":\"I\"}")))
             {
                 return (TripBase)new DataContractJsonSerializer(typeof(TripBase)).ReadObject(stream);
-            }
-        }
-
-        /// <summary>A value read from the database of company 1.</summary>
-        private static object CompanyScalar(string sql)
-        {
-            using (var connection = new Mono.Data.Sqlite.SqliteConnection("Data Source=" + Path.Combine(TestBackend.DatabasePath, "F1", "LxCompany.db")))
-            using (var command = connection.CreateCommand())
-            {
-                connection.Open();
-                command.CommandText = sql;
-                return command.ExecuteScalar();
             }
         }
     }
