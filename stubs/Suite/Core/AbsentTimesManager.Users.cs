@@ -30,9 +30,7 @@ namespace Tallatix.BusinessComponents.AbsentTimes.Objects
         public IEnumerable<EmployeeShortInfo> GetEmployeeShortInfoList(int userId) => StandIn.Db.Query<EmployeeShortInfo>("Company",
             "SELECT ID, NUMBER, FIRST_NAME, LAST_NAME FROM EMPLOYEE WHERE @p0 = 0 OR USER_ID = @p0 ORDER BY ID", userId);
 
-        /// <summary>The right's value in the user administration, 0 when the user lacks it.</summary>
-        public int GetUserRight(int userId, int rightId) => System.Convert.ToInt32(StandIn.Db.Scalar("Global",
-            "SELECT VALUE FROM USER_RIGHT WHERE USER_ID = @p0 AND RIGHT_ID = @p1", userId, rightId) ?? 0);
+        public int GetUserRight(int userId, int rightId) => StandIn.UserAdministration.GetUserRight(userId, rightId);
 
         public int UserNameToUserId(string userName) => System.Convert.ToInt32(StandIn.Db.Scalar("Global",
             "SELECT USER_ID FROM LXG_USER WHERE USER_NAME = @p0 AND USER_ID <> 0", userName) ?? throw new KeyNotFoundException("unknown user " + userName));
@@ -47,5 +45,16 @@ namespace Tallatix.BusinessComponents.AbsentTimes.Objects
             "UPDATE LXG_USER SET PASSWORD = @p1 WHERE USER_ID = @p0 AND USER_ID <> 0", userId, PasswordCrypter.HashUserPassword(newPassword)) == 1;
 
         public void ResetPasswordMustBeChanged(int userId) => StandIn.Db.Execute("Global", "UPDATE LXG_USER SET HTR = 1 WHERE USER_ID = @p0", userId);
+    }
+}
+
+namespace StandIn
+{
+    /// <summary>User rights of the suite's user administration (USER_RIGHT), asked by the absence and travel managers.</summary>
+    public static class UserAdministration
+    {
+        /// <summary>The right's value in the user administration, 0 when the user lacks it.</summary>
+        public static int GetUserRight(int userId, int rightId) => System.Convert.ToInt32(Db.Scalar("Global",
+            "SELECT VALUE FROM USER_RIGHT WHERE USER_ID = @p0 AND RIGHT_ID = @p1", userId, rightId) ?? 0);
     }
 }

@@ -66,9 +66,7 @@ namespace StandIn.Travel
         public IList<ITravelRequestInfo> GetTravelRequestsByEmployee(int employeeId, bool asSuperior) => Db.Query<TravelRequestInfo>("Company",
             RequestInfoSelect + (asSuperior ? "WHERE r.SUPERIOR_ID = @p0" : "WHERE r.EMPLOYEE_ID = @p0") + " ORDER BY r.ID", employeeId).ToList<ITravelRequestInfo>();
 
-        /// <summary>The right's value in the user administration, 0 when the user lacks it.</summary>
-        public int GetUserRight(int userId, int rightId) => Convert.ToInt32(Db.Scalar("Global",
-            "SELECT VALUE FROM USER_RIGHT WHERE USER_ID = @p0 AND RIGHT_ID = @p1", userId, rightId) ?? 0);
+        public int GetUserRight(int userId, int rightId) => UserAdministration.GetUserRight(userId, rightId);
 
         public IEnumerable<IAppOptions> LoadAllAppOptions() => Db.Query<AppOptionEntity>("Company", "SELECT * FROM APP_OPTION ORDER BY ID");
 
