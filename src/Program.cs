@@ -16,18 +16,20 @@ namespace Lannetra.Service.Intranet
     {
         public static void Main()
         {
+            var absenceManager = new AbsenceManager();
+            var travelManager = new TravelManager();
+            SecureHttpServer.Register("fehlzeiten", absenceManager);
+            SecureHttpServer.Register("reisekosten", travelManager);
+
+            // The front end and the hosts open before the session manager starts its setup thread: Mono's configuration,
+            // which both read on first use, is not safe for a first read from two threads at once.
+            string httpAddress = ConfigurationManager.AppSettings["HttpAddress"];
+            string wcfAddress = ConfigurationManager.AppSettings["WcfAddress"];
+            var listener = SecureHttpServer.Start(httpAddress);
+            ServiceHost absenceHost = StartHost(absenceManager, typeof(IAbsenceManager), wcfAddress + "fehlzeiten");
+            ServiceHost travelHost = StartHost(travelManager, typeof(ITravelManager), wcfAddress + "reisekosten");
             using (var sessionManager = new DatabaseSessionManager())
             {
-                var absenceManager = new AbsenceManager();
-                var travelManager = new TravelManager();
-                SecureHttpServer.Register("fehlzeiten", absenceManager);
-                SecureHttpServer.Register("reisekosten", travelManager);
-
-                string httpAddress = ConfigurationManager.AppSettings["HttpAddress"];
-                string wcfAddress = ConfigurationManager.AppSettings["WcfAddress"];
-                var listener = SecureHttpServer.Start(httpAddress);
-                ServiceHost absenceHost = StartHost(absenceManager, typeof(IAbsenceManager), wcfAddress + "fehlzeiten");
-                ServiceHost travelHost = StartHost(travelManager, typeof(ITravelManager), wcfAddress + "reisekosten");
                 Console.WriteLine("Backend listening on {0} (fehlzeiten, reisekosten) and {1}; Ctrl+C stops it.", httpAddress, wcfAddress);
 
                 var stopped = new ManualResetEvent(false);
@@ -43,7 +45,6 @@ namespace Lannetra.Service.Intranet
         public static ServiceHost StartHost(object singleton, Type contract, string address)
         {
             var host = new ServiceHost(singleton, new Uri(address));
-            host.Description.Behaviors.Find<ServiceBehaviorAttribute>().InstanceContextMode = InstanceContextMode.Single;
             host.AddServiceEndpoint(contract, new BasicHttpBinding(), string.Empty);
             host.Open();
             return host;
