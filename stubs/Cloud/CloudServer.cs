@@ -1,43 +1,33 @@
 // Stands in for the myCenter cloud's functions: issues tenants (api/RegisterTenant) and keeps their encryption data (api/RegisterEncryptionData/{tenantId}).
+// Each issued tenant is a file <tenantId>.json in the folder the cloud is given (empty until its encryption data is registered), read again at start.
 using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Net;
-using System.Runtime.Serialization;
 using System.Runtime.Serialization.Json;
+using Lannetra.AbsentTimes.Internal.Generated.Lx;
 
 namespace StandIn.Cloud
 {
-    [DataContract(Name = "InternetRelayCredentials")]
-    public class InternetRelayCredentials
-    {
-        [DataMember]
-        public string TenantId { get; set; }
-    }
-
-    [DataContract(Name = "MyCenterEncryptionData")]
-    public class MyCenterEncryptionData
-    {
-        [DataMember]
-        public byte[] Key { get; set; }
-
-        [DataMember]
-        public byte[] AuthKey { get; set; }
-
-        [DataMember]
-        public long Version { get; set; }
-    }
-
     public sealed class CloudServer : IDisposable
     {
         private readonly HttpListener _listener = new HttpListener();
+        private readonly string _folder;
 
         /// <summary>Issued tenants and the encryption data registered for each (null until registered).</summary>
         public ConcurrentDictionary<string, MyCenterEncryptionData> Tenants { get; } = new ConcurrentDictionary<string, MyCenterEncryptionData>();
 
-        public CloudServer(string prefix)
+        public CloudServer(string prefix, string folder)
         {
             _listener.Prefixes.Add(prefix.EndsWith("/") ? prefix : prefix + "/");
+            _folder = Directory.CreateDirectory(folder).FullName;
+            foreach (string file in Directory.GetFiles(_folder, "*.json"))
+            {
+                using (var stream = File.OpenRead(file))
+                {
+                    Tenants[Path.GetFileNameWithoutExtension(file)] = stream.Length == 0 ? null : (MyCenterEncryptionData)Serializer<MyCenterEncryptionData>().ReadObject(stream);
+                }
+            }
         }
 
         public void Start()
@@ -77,23 +67,18 @@ namespace StandIn.Cloud
             if (request.HttpMethod == "GET" && segments.Length == 2 && segments[0] == "api" && segments[1] == "RegisterTenant")
             {
                 var credentials = new InternetRelayCredentials { TenantId = Guid.NewGuid().ToString("D") };
+                File.WriteAllBytes(TenantFile(credentials.TenantId), new byte[0]);
                 Tenants[credentials.TenantId] = null;
-                byte[] body = Serialize(credentials);
                 response.ContentType = "application/json";
-                response.OutputStream.Write(body, 0, body.Length);
+                Serializer<InternetRelayCredentials>().WriteObject(response.OutputStream, credentials);
             }
-            else if (request.HttpMethod == "PUT" && segments.Length == 3 && segments[0] == "api" && segments[1] == "RegisterEncryptionData")
+            else if (request.HttpMethod == "PUT" && segments.Length == 3 && segments[0] == "api" && segments[1] == "RegisterEncryptionData"
+                && Tenants.ContainsKey(segments[2]))
             {
-                if (!Tenants.ContainsKey(segments[2]))
+                var data = (MyCenterEncryptionData)Serializer<MyCenterEncryptionData>().ReadObject(request.InputStream);
+                using (var stream = File.Create(TenantFile(segments[2])))
                 {
-                    response.StatusCode = 404;
-                    return;
-                }
-                var data = (MyCenterEncryptionData)new DataContractJsonSerializer(typeof(MyCenterEncryptionData)).ReadObject(request.InputStream);
-                if (data.Key == null || data.AuthKey == null)
-                {
-                    response.StatusCode = 400;
-                    return;
+                    Serializer<MyCenterEncryptionData>().WriteObject(stream, data);
                 }
                 Tenants[segments[2]] = data;
             }
@@ -103,27 +88,22 @@ namespace StandIn.Cloud
             }
         }
 
-        private static byte[] Serialize(object value)
-        {
-            using (var stream = new MemoryStream())
-            {
-                new DataContractJsonSerializer(value.GetType()).WriteObject(stream, value);
-                return stream.ToArray();
-            }
-        }
+        private string TenantFile(string tenantId) => Path.Combine(_folder, tenantId + ".json");
+
+        private static DataContractJsonSerializer Serializer<T>() => new DataContractJsonSerializer(typeof(T));
 
         public void Dispose()
         {
             _listener.Close();
         }
 
+        /// <summary>Cloud.exe &lt;prefix&gt; &lt;folder of the tenants&gt;</summary>
         public static void Main(string[] args)
         {
-            string prefix = args.Length > 0 ? args[0] : "http://localhost:9010/";
-            using (var server = new CloudServer(prefix))
+            using (var server = new CloudServer(args[0], args[1]))
             {
                 server.Start();
-                Console.WriteLine("myCenter cloud stand-in listening on " + prefix);
+                Console.WriteLine("myCenter cloud stand-in listening on " + args[0] + ", tenants in " + args[1]);
                 System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
             }
         }

@@ -1,15 +1,14 @@
 using System;
-using System.Collections.Concurrent;
 using System.IO;
 using System.Net;
 using System.Reflection;
-using System.Runtime.Serialization.Json;
 using System.Threading;
 using System.Threading.Tasks;
 using Lannetra.AbsentTimes.Internal.Generated.Lx;
 using Lannetra.Service.Intranet.Connection;
 using Lannetra.Service.Intranet.Connection.Encryption;
 using Lannetra.Service.Intranet.SecureHttp;
+using StandIn.Cloud;
 using Tallatix.BusinessComponents.Core.Objects;
 using Xunit;
 
@@ -18,47 +17,31 @@ namespace Backend.Tests
     /// <summary>myCenter onboarding (issue 9): relay credentials, encryption keys, connection at start.</summary>
     public class OnboardingTests
     {
-        /// <summary>The cloud's functions on loopback at WebConnectionString: issues tenants and keeps their encryption data, or answers 500.</summary>
-        private sealed class Cloud : IDisposable
+        /// <summary>The cloud stand-in of stubs/Cloud at WebConnectionString, over a folder of tenants (a new one unless given).</summary>
+        private static CloudServer StartCloud(string folder = null)
         {
-            private readonly HttpListener _listener = new HttpListener();
-            public readonly ConcurrentDictionary<string, MyCenterEncryptionData> Tenants = new ConcurrentDictionary<string, MyCenterEncryptionData>();
+            var cloud = new CloudServer(SecureHttpImpl.WebConnectionString, folder ?? Path.Combine(TestBackend.Root, "cloud-" + Guid.NewGuid().ToString("N")));
+            cloud.Start();
+            return cloud;
+        }
 
-            public Cloud(bool failing = false)
+        /// <summary>A cloud that answers every request with 500.</summary>
+        private static HttpListener StartFailingCloud()
+        {
+            var listener = new HttpListener();
+            listener.Prefixes.Add(SecureHttpImpl.WebConnectionString);
+            listener.Start();
+            Task.Run(() =>
             {
-                _listener.Prefixes.Add(SecureHttpImpl.WebConnectionString);
-                _listener.Start();
-                Task.Run(() =>
+                while (true)
                 {
-                    while (_listener.IsListening)
-                    {
-                        HttpListenerContext context;
-                        try { context = _listener.GetContext(); } catch (Exception) { return; }
-                        string[] path = context.Request.Url.AbsolutePath.Trim('/').Split('/');
-                        if (failing)
-                        {
-                            context.Response.StatusCode = 500;
-                        }
-                        else if (path[1] == "RegisterTenant")
-                        {
-                            string tenant = Guid.NewGuid().ToString();
-                            Tenants[tenant] = null;
-                            new DataContractJsonSerializer(typeof(InternetRelayCredentials)).WriteObject(context.Response.OutputStream, new InternetRelayCredentials { TenantId = tenant });
-                        }
-                        else if (Tenants.ContainsKey(path[2]))
-                        {
-                            Tenants[path[2]] = (MyCenterEncryptionData)new DataContractJsonSerializer(typeof(MyCenterEncryptionData)).ReadObject(context.Request.InputStream);
-                        }
-                        else
-                        {
-                            context.Response.StatusCode = 404;
-                        }
-                        context.Response.Close();
-                    }
-                });
-            }
-
-            public void Dispose() => _listener.Close();
+                    HttpListenerContext context;
+                    try { context = listener.GetContext(); } catch (Exception) { return; }
+                    context.Response.StatusCode = 500;
+                    context.Response.Close();
+                }
+            });
+            return listener;
         }
 
         private static readonly Lazy<string> Token = new Lazy<string>(() => TestBackend.Login(TestBackend.Absence, "anna", "Anna2024"));
@@ -80,7 +63,7 @@ namespace Backend.Tests
             }
         }
 
-        private static void AssertKeysStoredAndRegistered(Cloud cloud, string tenantId)
+        private static void AssertKeysStoredAndRegistered(CloudServer cloud, string tenantId)
         {
             MyCenterEncryptionData registered = cloud.Tenants[tenantId];
             Assert.Equal(32, registered.Key.Length);
@@ -102,7 +85,7 @@ namespace Backend.Tests
         public void CreateCredentialsRegistersTenantAndKeysAndConnects()
         {
             Reset();
-            using (var cloud = new Cloud())
+            using (var cloud = StartCloud())
             {
                 InternetRelayCredentials credentials = TestBackend.Absence.CreateInternetRelayCredentials(Token.Value);
 
@@ -119,7 +102,7 @@ namespace Backend.Tests
         {
             Reset();
             SetCredentials("new", "bestand-1");
-            using (var cloud = new Cloud())
+            using (var cloud = StartCloud())
             {
                 Assert.Equal("bestand-1", TestBackend.Travel.CreateInternetRelayCredentials(Token.Value).TenantId);
                 Assert.Empty(cloud.Tenants);
@@ -136,7 +119,7 @@ namespace Backend.Tests
             Console.SetOut(TextWriter.Synchronized(output));
             try
             {
-                using (new Cloud(failing: true))
+                using (StartFailingCloud())
                 {
                     Assert.Null(TestBackend.Absence.CreateInternetRelayCredentials(Token.Value));
                 }
@@ -181,7 +164,7 @@ namespace Backend.Tests
         {
             Reset();
             SetCredentials("old", "alt-start");
-            using (var cloud = new Cloud())
+            using (var cloud = StartCloud())
             {
                 await RunInitialSetup();
 
@@ -196,12 +179,34 @@ namespace Backend.Tests
         public async Task StartWithoutCredentialsDoesNotConnect()
         {
             Reset();
-            using (var cloud = new Cloud())
+            using (var cloud = StartCloud())
             {
                 await RunInitialSetup();
                 Assert.Empty(cloud.Tenants);
             }
             Assert.Null(InternetConnector.ConnectedTenantId);
+        }
+
+        [Fact]
+        public async Task StartAfterCloudRestartRegistersKeysForATenantItIssuedBefore()
+        {
+            Reset();
+            string folder = Path.Combine(TestBackend.Root, "cloud-restart");
+            string tenant;
+            using (StartCloud(folder))
+            {
+                tenant = TestBackend.Absence.CreateInternetRelayCredentials(Token.Value).TenantId;
+            }
+            TestBackend.GlobalScalar("DELETE FROM MYCENTER_ENCRYPTION_DATA");
+            typeof(EncryptionDataPersister).GetField("_cachedEncryptionData", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            using (var cloud = StartCloud(folder))
+            {
+                await RunInitialSetup();
+
+                Assert.Equal(tenant, Assert.Single(cloud.Tenants.Keys));
+                AssertKeysStoredAndRegistered(cloud, tenant);
+                Assert.Equal(tenant, InternetConnector.ConnectedTenantId);
+            }
         }
     }
 }
