@@ -8,7 +8,6 @@ namespace Lannetra.AbsentTimes.Internal.Generated
     /// <summary>A work profile: the target minutes of each weekday while it is valid.</summary>
     public class Arbeitsprofil
     {
-        public int EmployeeId { get; set; }
         public DateTime ValidFrom { get; set; }
         public DateTime? ValidTo { get; set; }
         public int Monday { get; set; }

@@ -7,7 +7,7 @@ using Tallatix.BusinessComponents.Core.Objects;
 namespace Tallatix.BusinessComponents.Administration.Objects
 {
     [Flags]
-    public enum CompanyShortInfoFilter { None = 0, COMPANY_DB_NAME_NEEDED = 1, COMPANY_ACTIVE = 16 }
+    public enum CompanyShortInfoFilter { COMPANY_DB_NAME_NEEDED = 1, COMPANY_ACTIVE = 16 }
 
     public class CompanyShortInfo
     {
@@ -38,7 +38,6 @@ namespace Tallatix.BusinessComponents.Administration.Objects
 
     public class Company : ICompany, IAddress
     {
-        public int Id { get; set; }
         public string Name { get; set; }
         public string Street { get; set; }
         public string StreetNumber { get; set; }

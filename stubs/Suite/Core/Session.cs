@@ -37,7 +37,6 @@ namespace Tallatix.BusinessComponents.Core.Objects
     public class SessionUser
     {
         public int Id { get; set; }
-        public string Name { get; set; }
     }
 
     public class ParameterTable<TKey>
@@ -86,15 +85,14 @@ namespace Tallatix.BusinessComponents.Core.Objects
         public IEntityContext Context => this;
         public SessionUser User { get; private set; }
         public SessionInformation Information { get; } = new SessionInformation();
-        public string ContextName { get; private set; }
 
         public T GetManager<T>() => (T)Kernel.Create(typeof(T));
 
         public void InitKernel(string fragmentsDirectory) => Kernel = new Kernel();
 
-        public void InitContext(string contextName) => ContextName = contextName;
+        public void InitContext(string contextName) { }
 
-        public void FastUserSwitch(int userId, string userName) => User = new SessionUser { Id = userId, Name = userName };
+        public void FastUserSwitch(int userId, string userName) => User = new SessionUser { Id = userId };
 
         /// <summary>The provider a scope of this thread set for the name, else the session's own provider of that name.</summary>
         public IDatabaseProvider GetProviderInstance(string providerName) =>
@@ -111,10 +109,10 @@ namespace Tallatix.BusinessComponents.Core.Objects
         /// <summary>Unknown user: KeyNotFoundException; wrong password: AuthenticationException.</summary>
         public void LogOn(string userName, string password)
         {
-            var user = StandIn.Db.Query<LogOnUser>("Global", "SELECT USER_ID, USER_NAME, PASSWORD FROM LXG_USER WHERE USER_NAME = @p0 AND USER_ID <> 0", userName).FirstOrDefault();
+            var user = StandIn.Db.Query<LogOnUser>("Global", "SELECT USER_ID, PASSWORD FROM LXG_USER WHERE USER_NAME = @p0 AND USER_ID <> 0", userName).FirstOrDefault();
             if (user == null) throw new KeyNotFoundException("unknown user " + userName);
             if (user.Password != PasswordCrypter.HashUserPassword(password)) throw new AuthenticationException("wrong password");
-            User = new SessionUser { Id = user.UserId, Name = user.UserName };
+            User = new SessionUser { Id = user.UserId };
         }
 
         public void LogOff() => User = null;
@@ -122,7 +120,6 @@ namespace Tallatix.BusinessComponents.Core.Objects
         private class LogOnUser
         {
             public int UserId { get; set; }
-            public string UserName { get; set; }
             public string Password { get; set; }
         }
     }

@@ -19,10 +19,8 @@ namespace Lannetra.AbsentTimes.ComponentsBridge.IcsFiles
               .Append("DTSTAMP:").Append(DateTime.UtcNow.ToString("yyyyMMdd'T'HHmmss'Z'", CultureInfo.InvariantCulture)).Append("\r\n")
               .Append("DTSTART;VALUE=DATE:").Append(start.Date.ToString("yyyyMMdd", CultureInfo.InvariantCulture)).Append("\r\n")
               .Append("DTEND;VALUE=DATE:").Append(end.Date.AddDays(1).ToString("yyyyMMdd", CultureInfo.InvariantCulture)).Append("\r\n")
-              .Append("SUMMARY:").Append(Escape(subject)).Append("\r\n");
-            if (!string.IsNullOrEmpty(location))
-                sb.Append("LOCATION:").Append(Escape(location)).Append("\r\n");
-            sb.Append("TRANSP:OPAQUE\r\n")
+              .Append("SUMMARY:").Append(Escape(subject)).Append("\r\n")
+              .Append("TRANSP:OPAQUE\r\n")
               .Append("END:VEVENT\r\n")
               .Append("END:VCALENDAR\r\n");
             return Encoding.UTF8.GetBytes(sb.ToString());

@@ -213,7 +213,6 @@ namespace StandIn.Travel
         private static readonly Table<TravelRequestEntity> Requests = new Table<TravelRequestEntity>("TRAVEL_REQUEST", "EMPLOYEE_ID", "TRAVEL_ID",
             "REQUEST_TYPE_ID", "SUPERIOR_ID", "REQUEST_STATE", "GUID", "CREATED_DATE", "MODIFIED_DATE", "CREATED_BY", "MODIFIED_BY");
 
-        public int Id { get; set; }
         public int? EmployeeId { get; set; }
         public int? TravelId { get; set; }
         public int? RequestTypeId { get; set; }
@@ -225,7 +224,7 @@ namespace StandIn.Travel
         public string CreatedBy { get; set; }
         public string ModifiedBy { get; set; }
 
-        public void Save() => Id = Requests.Insert(this);
+        public void Save() => Requests.Insert(this);
 
         public void Dispose()
         {
@@ -234,7 +233,6 @@ namespace StandIn.Travel
 
     public class Reisedruckdaten : IMyCenterReisedruckdaten
     {
-        public int ReiseId { get; set; }
         public double SummeVorschuss { get; set; }
         public double SummeZahlungsarten { get; set; }
         public double AbzugSachbezuege { get; set; }

@@ -75,8 +75,6 @@ namespace StandIn.Travel
 
     public class CurrencyEntity : ICurrency
     {
-        public int Id { get; set; }
-        public string Name { get; set; }
         public string ShortName { get; set; }
         public string Symbol { get; set; }
     }

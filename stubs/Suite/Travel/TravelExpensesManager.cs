@@ -136,13 +136,10 @@ namespace StandIn.Travel
             var trip = (TravelEntity)travel;
             var days = trip.DailyCalculationCollection.Items.Cast<DayEntity>().ToList();
             var receipts = trip.ReceiptCollection.Items.Cast<ReceiptEntity>().ToList();
-            bool isNew = trip.Id == null;
-            var newDays = days.Where(d => d.Id == 0).ToList();
-            var newReceipts = receipts.Where(r => r.Id == 0).ToList();
             Db.Execute("Company", "BEGIN IMMEDIATE");
             try
             {
-                if (isNew) trip.Id = Travels.Insert(trip); else Travels.Update(trip, trip.Id.Value);
+                if (trip.Id == null) trip.Id = Travels.Insert(trip); else Travels.Update(trip, trip.Id.Value);
                 foreach (var day in trip.DailyCalculationCollection.Removed.Cast<DayEntity>().Where(d => d.Id != 0)) Days.Delete(day.Id);
                 foreach (var day in days)
                 {
@@ -162,9 +159,6 @@ namespace StandIn.Travel
             catch
             {
                 Db.Execute("Company", "ROLLBACK");
-                if (isNew) trip.Id = null;
-                newDays.ForEach(d => d.Id = 0);
-                newReceipts.ForEach(r => r.Id = 0);
                 throw;
             }
             trip.DailyCalculationCollection.Removed.Clear();
