@@ -50,9 +50,15 @@ namespace Backend.Tests
         private static void Reset()
         {
             TestBackend.GlobalScalar("DELETE FROM RELAY_CREDENTIALS");
+            ForgetKeys();
+            TestBackend.Absence.DeleteSubscriptionFromAzureServiceBus(new InternetRelayCredentials { TenantId = InternetConnector.ConnectedTenantId });
+        }
+
+        /// <summary>No stored keys, none cached.</summary>
+        private static void ForgetKeys()
+        {
             TestBackend.GlobalScalar("DELETE FROM MYCENTER_ENCRYPTION_DATA");
             typeof(EncryptionDataPersister).GetField("_cachedEncryptionData", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            TestBackend.Absence.DeleteSubscriptionFromAzureServiceBus(new InternetRelayCredentials { TenantId = InternetConnector.ConnectedTenantId });
         }
 
         private static void SetCredentials(string kind, string tenantId)
@@ -197,8 +203,7 @@ namespace Backend.Tests
             {
                 tenant = TestBackend.Absence.CreateInternetRelayCredentials(Token.Value).TenantId;
             }
-            TestBackend.GlobalScalar("DELETE FROM MYCENTER_ENCRYPTION_DATA");
-            typeof(EncryptionDataPersister).GetField("_cachedEncryptionData", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            ForgetKeys();
             using (var cloud = StartCloud(folder))
             {
                 await RunInitialSetup();
