@@ -89,11 +89,11 @@ namespace Lannetra.Service.Intranet.Absence
             }
 
             var result = new List<AbsenceEmployeeBase>();
+            _emloyeeDitionary[token] = GetEmployeeIdOfCurrentUser(token, companyId);
 
             foreach (var companyEmployee in UserDictionary[token].LegalCompanyDictionary[companyId].LegalEmployeeDictionary.Values)
             {
                 var temp = int.Parse(companyEmployee.Id);
-                _emloyeeDitionary[token] = temp;
                 if (emplyedEmployees.Contains(temp))
                 {
                     result.Add(new AbsenceEmployeeBase(companyEmployee.Id, companyEmployee));
@@ -467,7 +467,7 @@ namespace Lannetra.Service.Intranet.Absence
         {
             contents = contents.Replace("\\\"", "\\~");
 
-            var result = string.Empty;
+            var result = contents;
 
             var tag = "\"" + property + "\":";
 

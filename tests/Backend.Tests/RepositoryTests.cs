@@ -108,6 +108,12 @@ namespace Backend.Tests
                 Assert.Contains("\\\"status\\\":\\\"genehmigt (vorher offen)\\\"", item);
                 Assert.Contains("\\\"replyComments\\\":\\\"Gern, zu: bitte\\\"", item);
             }
+
+            // a request without status and comment keeps its contents
+            string bare = Guid.NewGuid().ToString();
+            Get($"/inbox/1/1/central/startseite/{bare}?specifier=Abwesenheitsantrag&from=1&contents={Uri.EscapeDataString("{\"absenceType\":\"Urlaub\",\"superiorId\":\"2\"}")}");
+            TestBackend.Absence.UpdateAbsenceApplicationStatus("1", "1", bare, "genehmigt", "");
+            Assert.Contains("Urlaub", Get($"/inbox/1/1/central/startseite/{bare}"));
         }
 
         [Fact]

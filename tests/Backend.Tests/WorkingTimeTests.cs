@@ -94,6 +94,9 @@ namespace Backend.Tests
             Assert.Matches(guid + "[^{}]*\"status\":\"genehmigt\"", decide);
             Assert.Equal("\"ok\"", Get("/" + anna + "/1/1/dutyTimes_request_setSuperior?guid=" + guid + "&superior=2"));
             Assert.DoesNotContain(guid, Get("/" + hanna + "/1/11/GetSollzeitAntragQueryEntities?asEmployee=false"));
+            // Frieda's request addressed to hanna stays hers, whoever else asks
+            Assert.Throws<HttpException>(() => Get("/" + anna + "/1/1/dutyTimes_request_setSuperior?guid=0f9e8d7c6b5a49382716051f2e3d4c5b&superior=1"));
+            Assert.Contains("0f9e8d7c6b5a49382716051f2e3d4c5b", Get("/" + hanna + "/1/11/GetSollzeitAntragQueryEntities?asEmployee=false"));
         }
     }
 }

@@ -63,6 +63,9 @@ namespace Lannetra.Service.Intranet.Absence.Templates
                 var superiorId = int.Parse(boundVariables["superior"]);
                 using (var readRequest = manager.LoadItemByGuid(guid))
                 {
+                    if (readRequest.MitarbeiterId != tokenComanyEmployee.usersEmployeeId && readRequest.VorgesetzterId != tokenComanyEmployee.usersEmployeeId)
+                        throw new ArgumentException(String.Format(CultureInfo.InvariantCulture, "User with token {0} may not change superior of request with id {1}", tokenComanyEmployee.token, guid));
+
                     if (readRequest.VorgesetzterId != superiorId)
                     {
                         readRequest.VorgesetzterId = superiorId;
