@@ -668,8 +668,9 @@ namespace Lannetra.Service.Intranet.Connection
             result = SecureHttpImpl.SerializeToJson(CompatibleJSLibrary());
           }
 
-          else if (SecureHttpImpl.WebGetMatch(url, "/closeforbackup", out parameters))
+          else if (SecureHttpImpl.WebGetMatch(url, "/{token}/closeforbackup", out parameters))
           {
+            CheckRights(parameters["token"]);
             CloseForBackup();
             result = SecureHttpImpl.SerializeToJson("ok");
           }

@@ -309,7 +309,7 @@ namespace Lannetra.Service.Intranet.Connection
                 // Waits in 5-second steps for the setup mutex so that a shutdown can stop the
                 // wait. If the mutex does not exist or opening it fails, startup goes ahead
                 // anyway.
-                using (Mutex mutex = Mutex.OpenExisting(@"Global\Tallatix Setup Applikation", MutexRights.Synchronize))
+                using (Mutex mutex = Mutex.OpenExisting(@"Global\Tallatix Setup Applikation", MutexRights.Synchronize | MutexRights.Modify))
                 {
                     // Returns false only when the service closes while setup is still holding the
                     // mutex.
@@ -422,6 +422,10 @@ namespace Lannetra.Service.Intranet.Connection
         public virtual void Close()
         {
             _closing = true;
+            // Blocks until any startup that is still running has finished, and releases the mutex
+            // again at once.
+            StartupMutex.WaitOne();
+            StartupMutex.ReleaseMutex();
             if (_timer != null)
             {
                 _timer.Dispose();
@@ -429,7 +433,7 @@ namespace Lannetra.Service.Intranet.Connection
             }
             // Stops the login queue so the login thread leaves its loop and Join returns.
             LoginRequestQueue.CompleteAdding();
-            _loginThread.Join();
+            _loginThread?.Join();
 
             // tell permanent thread to dispose all permanent connection and then wait for the thread to exit
             if (_permanentConnectionThread != null)
@@ -464,10 +468,6 @@ namespace Lannetra.Service.Intranet.Connection
                 _companyProvider = null;
             }
             ClearProviderDictionary();
-            // Blocks until any startup that is still running has finished, and releases the mutex
-            // again at once.
-            StartupMutex.WaitOne();
-            StartupMutex.ReleaseMutex();
         }
 
         private static void ClearProviderDictionary()
@@ -495,8 +495,8 @@ namespace Lannetra.Service.Intranet.Connection
                 Mutex.WaitOne();
                 LoggingFW.Log<DatabaseSessionManager>.Debug(CultureInfo.InvariantCulture, "got OnDasiFileChanged() mutex");
 
-                // Skips a re-entrant call; the flag is cleared only on the normal path, so an
-                // exception leaves it set and later calls return early.
+                // Skips a re-entrant call; the flag is cleared on the normal path and after an
+                // exception.
                 if (_inOnChanged)
                 {
                     return;
@@ -521,6 +521,7 @@ namespace Lannetra.Service.Intranet.Connection
             catch (Exception ex)
             {
                 LoggingFW.Log<DatabaseSessionManager>.Error(CultureInfo.InvariantCulture, "Error in OnDasiFileChanged: " + ex);
+                _inOnChanged = false;
             }
             finally
             {
@@ -617,7 +618,7 @@ namespace Lannetra.Service.Intranet.Connection
             GlobalProvider[DatabaseParameter.UserId] = "_login_";
             GlobalProvider[DatabaseParameter.Password] = Tallatix.Common.Encryption.EncodeString(PasswordCrypter.GetLoginPassword());
 
-            IDbCommand dbCommand = GlobalProvider.NewCommand();
+            using IDbCommand dbCommand = GlobalProvider.NewCommand();
             dbCommand.CommandText = "SELECT PASSWORD FROM LXG_USER WHERE USER_ID=0";
             using (IDataReader dataReader = dbCommand.ExecuteReader())
             {
@@ -651,7 +652,7 @@ namespace Lannetra.Service.Intranet.Connection
 
                 using (var dbConnectionScope = new DatabaseConnectionScope(ret))
                 {
-                    var dbCommand = ret.NewCommand();
+                    using var dbCommand = ret.NewCommand();
                     dbCommand.CommandText = "SELECT PASSWORD FROM LXG_USER WHERE USER_ID=0";
                     using (var dataReader = dbCommand.ExecuteReader())
                     {
@@ -779,16 +780,15 @@ namespace Lannetra.Service.Intranet.Connection
             // Records the id of the login thread, because DoLogin always runs there.
             MainThreadId = Thread.CurrentThread.ManagedThreadId;
 
-            Instance.Information.DatabaseInformation[DatabaseInformationParameter.ServerName] = ServerName;
-            Instance.Information.Paths[PathParameter.DataSource] = DatabasePath;
-
-            LoggingFW.Log<DatabaseSessionManager>.Debug(CultureInfo.InvariantCulture, "ServerName: " + ServerName);
-            LoggingFW.Log<DatabaseSessionManager>.Debug(CultureInfo.InvariantCulture, "DatabasePath: " + DatabasePath);
-
-
             int userId;
             try
             {
+                Instance.Information.DatabaseInformation[DatabaseInformationParameter.ServerName] = ServerName;
+                Instance.Information.Paths[PathParameter.DataSource] = DatabasePath;
+
+                LoggingFW.Log<DatabaseSessionManager>.Debug(CultureInfo.InvariantCulture, "ServerName: " + ServerName);
+                LoggingFW.Log<DatabaseSessionManager>.Debug(CultureInfo.InvariantCulture, "DatabasePath: " + DatabasePath);
+
 				((ILogOn) Instance).StartDatabase();
                 ConfigureProviders();
 

@@ -41,8 +41,7 @@ namespace Lannetra.Service.Intranet.Connection
 		/// <returns>Sortierungsschlüssel</returns>
 		public int CompareTo(InboxItem other)
 		{
-			// A null argument throws, so Equals, Compare and the comparison operators all inherit
-			// this.
+			// A null argument throws, so Compare and the comparison operators inherit this.
 			if (other == null)
 			{
 				throw new ArgumentNullException("other");
@@ -58,9 +57,8 @@ namespace Lannetra.Service.Intranet.Connection
 				return -1;
 			}
 
-			// Only Creation is compared, so two different items with the same timestamp count as
-			// equal.
-			return 0;
+			// Items with the same timestamp are ordered by Guid, so only the same item counts as equal.
+			return string.CompareOrdinal(Guid, other.Guid);
 		}
 		
 		/// <summary>
@@ -68,10 +66,8 @@ namespace Lannetra.Service.Intranet.Connection
 		/// </summary>
 		public override int GetHashCode()
 		{
-			// The hash code is per instance while equality depends on Creation, so items that are
-			// equal may have different hash codes; hashed collections can therefore miss equal
-			// items.
-			return base.GetHashCode();
+			// Equal items share their Guid, so they share the hash code.
+			return Guid == null ? 0 : Guid.GetHashCode();
 		}
 
 		/// <summary>
@@ -84,10 +80,9 @@ namespace Lannetra.Service.Intranet.Connection
 				return false;
 			}
 
-			// If obj is not an InboxItem, rhs is null and CompareTo throws instead of returning
-			// false.
+			// If obj is not an InboxItem, rhs is null and the items are not equal.
 			InboxItem rhs = obj as InboxItem;
-			return CompareTo(rhs) == 0;
+			return ((object)rhs) != null && CompareTo(rhs) == 0;
 		}
 
 		/// <summary>

@@ -18,8 +18,6 @@ namespace Lannetra.Service.Intranet.Connection
 			this.Message = ex.Message;
 			this.StackTrace = ex.StackTrace;
 			this.ExceptionTarget = ExceptionTarget.ShowToast;
-			// Text is built from ExceptionTarget before the two-argument constructor overrides it,
-			// so Text still shows ShowToast.
 			Text = string.Format(CultureInfo.InvariantCulture, "{0}, {1}, {2} {3}", ExceptionType, Message, ExceptionTarget, StackTrace);
 		}
 
@@ -27,6 +25,7 @@ namespace Lannetra.Service.Intranet.Connection
 			: this(ex)
 		{
 			this.ExceptionTarget = target;
+			Text = string.Format(CultureInfo.InvariantCulture, "{0}, {1}, {2} {3}", ExceptionType, Message, ExceptionTarget, StackTrace);
 		}
 
 		/// <summary>

@@ -44,9 +44,9 @@ namespace Lannetra.Service.Intranet.Connection
                         .Append("MA").Append(employeeId);
                 }
             }
-            string specificRepositoryPath = sb.ToString();
-            var result = Path.Combine(specificRepositoryPath, subPath);
-            if (!result.StartsWith(specificRepositoryPath, StringComparison.OrdinalIgnoreCase))
+            string specificRepositoryPath = Path.GetFullPath(sb.ToString());
+            var result = Path.GetFullPath(Path.Combine(specificRepositoryPath, subPath));
+            if (!(result + Path.DirectorySeparatorChar).StartsWith(specificRepositoryPath + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
             {
                 throw new SecurityException("subPath");
             }
@@ -66,7 +66,7 @@ namespace Lannetra.Service.Intranet.Connection
             foreach (string s in Directory.GetFiles(specificRepositoryPath))
             {
                 string fileName = FromCryptedName(s);
-                result.Add(new FileInfo(File.GetLastWriteTime(fileName), Path.GetFileName(fileName)));
+                result.Add(new FileInfo(File.GetLastWriteTime(s), Path.GetFileName(fileName)));
             }
             return result;
         }
@@ -260,9 +260,9 @@ namespace Lannetra.Service.Intranet.Connection
                 throw new ArgumentNullException("item");
 
             //create inbox directory with company and employee and domain and area
-            string inboxTargetPath = System.IO.Path.Combine(System.IO.Path.Combine(SpecificRepositoryPath(item.CompanyId, item.EmployeeIdTo, "inbox"), item.Domain.ToLowerInvariant()), item.Area.ToLowerInvariant());
+            string inboxTargetPath = SpecificRepositoryPath(item.CompanyId, item.EmployeeIdTo, System.IO.Path.Combine(System.IO.Path.Combine("inbox", item.Domain.ToLowerInvariant()), item.Area.ToLowerInvariant()));
             System.IO.Directory.CreateDirectory(inboxTargetPath);
-            string targetFilePath = System.IO.Path.Combine(inboxTargetPath, item.Guid + ".v1");
+            string targetFilePath = SpecificRepositoryPath(item.CompanyId, item.EmployeeIdTo, System.IO.Path.Combine(inboxTargetPath, item.Guid + ".v1"));
             if (System.IO.File.Exists(targetFilePath))
             {
                 System.IO.File.Delete(targetFilePath);
@@ -393,7 +393,8 @@ namespace Lannetra.Service.Intranet.Connection
 
             //get all files of the directorystructure
             var contentPath = Directory.GetFiles(specificRepositoryPath, itemId + ".*", SearchOption.TopDirectoryOnly);
-            File.Delete(contentPath[0]);
+            if (contentPath.Length > 0)
+                File.Delete(contentPath[0]);
         }
 
         public static void CopyReportToRepository(string sourcePath, string companyId, string employeeId, string path)
@@ -567,7 +568,7 @@ namespace Lannetra.Service.Intranet.Connection
         public static bool DoesAbwesenheitsantragExistForEmployee(string firmaId, string betroffenerMitarbeiterId, string anfragenderMitarbeiterId, string guid, bool includeAsGenehmiger)
         {
             string fileName = guid + ".v1";
-            var pathForBetroffenen = System.IO.Path.Combine(SpecificRepositoryPath(firmaId, betroffenerMitarbeiterId, _subPathsAsGenehmiger[false]), fileName);
+            var pathForBetroffenen = SpecificRepositoryPath(firmaId, betroffenerMitarbeiterId, System.IO.Path.Combine(_subPathsAsGenehmiger[false], fileName));
             if (System.IO.File.Exists(pathForBetroffenen))
             {
                 if (betroffenerMitarbeiterId.Equals(anfragenderMitarbeiterId))
@@ -578,7 +579,7 @@ namespace Lannetra.Service.Intranet.Connection
             }
             else if (includeAsGenehmiger)
             {
-                var pathForGenehmiger = System.IO.Path.Combine(SpecificRepositoryPath(firmaId, betroffenerMitarbeiterId, _subPathsAsGenehmiger[true]), fileName);
+                var pathForGenehmiger = SpecificRepositoryPath(firmaId, anfragenderMitarbeiterId, System.IO.Path.Combine(_subPathsAsGenehmiger[true], fileName));
                 return System.IO.File.Exists(pathForGenehmiger);
             }
             return false;

@@ -108,6 +108,12 @@ namespace Lannetra.Service.Intranet.Connection
                     DatabaseSessionManager.SetActiveCompany(companyId);
                 }
             }
+            catch
+            {
+                // the caller gets no scope to dispose, so what was opened so far is released here
+                Dispose();
+                throw;
+            }
             finally
             {
                 if (!releaseMutexManual)

@@ -53,7 +53,7 @@ namespace Lannetra.Service.Intranet.Connection
         {
             if (_legalCompanyDictionary == null)
             {
-                _legalCompanyDictionary = new Dictionary<string, CompanyInfo>();
+                var legalCompanyDictionary = new Dictionary<string, CompanyInfo>();
                 using (new RequestScope(Token, null))
                 {
                     foreach (Tallatix.BusinessComponents.Administration.Objects.CompanyShortInfo companyInfo
@@ -61,9 +61,10 @@ namespace Lannetra.Service.Intranet.Connection
                     {
                         string id = companyInfo.Id.ToString();
                         CompanyBase companyBase = new CompanyBase(id, companyInfo);
-                        _legalCompanyDictionary.Add(id, new CompanyInfo(Token, companyBase));
+                        legalCompanyDictionary.Add(id, new CompanyInfo(Token, companyBase));
                     }
                 }
+                _legalCompanyDictionary = legalCompanyDictionary;
             }
             return _legalCompanyDictionary;
         }

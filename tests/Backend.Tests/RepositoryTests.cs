@@ -53,6 +53,8 @@ namespace Backend.Tests
             Assert.Equal(500, Assert.Throws<HttpException>(() => Get("/file/1/1/%2Fetc%2Fhostname?format=text")).GetHttpCode());
             Assert.Throws<HttpException>(() => Get("/file/1/1/%2Ftmp%2Fx.txt?contents=x&format=text"));
             Assert.False(File.Exists("/tmp/x.txt"));
+            Assert.Throws<HttpException>(() => Get("/file/1/1/..%5CMA2%5Cfremd.txt?contents=x&format=text"));
+            Assert.False(File.Exists(Repository("F1", "MA2", "fremd.txt")));
         }
 
         [Fact]
@@ -68,6 +70,7 @@ namespace Backend.Tests
             string old = Get($"/inbox/1/1/central/startseite/{oldId}");
             Assert.Contains("\"Creation\":\"\\/Date(" + new DateTimeOffset(new DateTime(2020, 5, 4)).ToUnixTimeMilliseconds(), old);
 
+            Assert.Equal("[]", Get("/1/1/inbox"));
             string list = Get("/1/1/inbox?area=central&area2=startseite");
             Assert.True(list.IndexOf(newId, StringComparison.Ordinal) < list.IndexOf(oldId, StringComparison.Ordinal));
             Assert.Contains("\"AttachmentList\":[]", list);
@@ -91,6 +94,12 @@ namespace Backend.Tests
             Assert.Throws<HttpException>(() => Get($"/inbox/1/2/central/startseite/{id}?delete=true"));
             Assert.Equal("\"could_nor_read\"", Get($"/1/2/inboxWithAttachment?readThat1=central&readThat2=startseite&guid={id}"));
             Assert.True(File.Exists(Repository("F1", "MA2", "inbox", "central", "startseite", id + ".v1")));
+
+            // a request that only the approver (employee 2) still holds is his to see
+            string approvers = Guid.NewGuid().ToString();
+            RepositoryTools.AddToInbox(new InboxItemV1(approvers, DateTime.Now, DateTime.Now, "absence", "AntraegeBearbeiten", "Abwesenheitsantrag", "1", "2", "1", "{}"));
+            Assert.True(RepositoryTools.DoesAbwesenheitsantragExistForEmployee("1", "1", "2", approvers, true));
+            Assert.False(RepositoryTools.DoesAbwesenheitsantragExistForEmployee("1", "1", "2", approvers, false));
         }
 
         [Fact]

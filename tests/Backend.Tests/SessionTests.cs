@@ -114,6 +114,9 @@ namespace Backend.Tests
             Assert.Contains("Hauptstraße", address);
             Assert.Contains("80331", address);
             Assert.Equal(500, StatusOf(() => Get("/" + token + "/companies/2")));
+            var scope = Valvavel.Core.Persistence.EntityContextScope.Current;
+            Assert.Throws<ArgumentException>(() => new RequestScope(token, "2"));
+            Assert.Same(scope, Valvavel.Core.Persistence.EntityContextScope.Current);
         }
 
         [Fact]
@@ -128,10 +131,15 @@ namespace Backend.Tests
         public void BackupEndsSessionsAndDasiFileBlocksLogins()
         {
             string token = TestBackend.Login(TestBackend.Absence, "anna", "Anna2024");
-            Assert.Equal("\"ok\"", Get("/closeforbackup"));
+            Assert.Equal(404, StatusOf(() => Get("/closeforbackup")));
+            Assert.True(ConnectionManager.UserDictionary.ContainsKey(token));
+            Assert.Equal("\"ok\"", Get("/" + token + "/closeforbackup"));
             Assert.False(ConnectionManager.UserDictionary.ContainsKey(token));
 
             string dasiFile = Path.Combine(TestBackend.DataPath, "LX_Dasi.dat");
+            // a marker without its value fails once; the next change is still followed
+            File.WriteAllText(dasiFile, "[Dasi]\r\nAktiv=");
+            Thread.Sleep(3000);
             File.WriteAllText(dasiFile, "[Dasi]\r\nAktiv=1\r\n");
             try
             {

@@ -194,7 +194,7 @@ namespace Lannetra.Service.Intranet.Connection.Templates
         {
             if (name == null)
             {
-                return true;
+                return false;
             }
             return name != "." && name != ".." && name.IndexOfAny(Path.GetInvalidFileNameChars()) < 0;
         }

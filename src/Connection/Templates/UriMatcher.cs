@@ -40,9 +40,9 @@ namespace Lannetra.Service.Intranet.Connection.Templates
             {
                 if(!string.IsNullOrEmpty(keyVal))
                 {
-                    // Only the first '=' splits key and value, so "a=b=c" keeps "b" as value.
+                    // Only the first '=' splits key and value, so "a=b=c" keeps "b=c" as value.
                     // Values are not URL-decoded, and a repeated key keeps its last value.
-                    var parts = keyVal.Split('=');
+                    var parts = keyVal.Split(new[] { '=' }, 2);
                     var key = parts[0];
                     var val = parts.Length > 1 ? parts[1] : "";
                     queryParams[key] = val;
