@@ -212,6 +212,7 @@ namespace Lannetra.Service.Intranet.Travel
         /// <param name="companyId">The company id.</param>
         /// <param name="travelStartDate">Travel start date needed for valid date check.</param>
         /// <returns>A list of foreign countries.</returns>
+        [OperationContract]
         IList<TravelExpensesForeignCountry> GetForeignCountries(String token, String companyId, DateTime travelStartDate, Int32 expenseGroupId, Boolean isCity);
 
         /// <summary>
@@ -221,6 +222,7 @@ namespace Lannetra.Service.Intranet.Travel
         /// <param name="companyId">The company id.</param>
         /// <param name="startDate">Date of start of travel to determine valid currency.</param>
         /// <returns>A list of foreign currencies.</returns>
+        [OperationContract]
         IList<TravelExpensesForeignCurrency> GetForeignCurrencies(String token, String companyId, DateTime startDate);
 
         /// <summary>
@@ -229,6 +231,7 @@ namespace Lannetra.Service.Intranet.Travel
         /// <param name="token">The token received on login.</param>
         /// <param name="companyId">The company id.</param>
         /// <returns>A list of sizes.</returns>
+        [OperationContract]
         IList<TravelExpensesDatabaseColumnSize> GetDatabaseColumnSizes(String token, String companyId);
 
         /// <summary>

@@ -69,11 +69,11 @@ namespace Lannetra.Service.Intranet.Travel
         this.DisplayProperties |= DisplayProperties.ShowLiters;
       }
 
-      // A key of NotAllowed maps to Reduced, the same as Reduced itself. Every other key maps to
-      // Full.
+      // A key of NotAllowed maps to None, as no input tax may be deducted. Reduced maps to
+      // Reduced, every other key to Full.
       if (receiptType.TaxKey == TaxKeyType.NotAllowed)
       {
-        this.VatType = VatType.Reduced;
+        this.VatType = VatType.None;
       }
       else
       {

@@ -965,7 +965,7 @@ namespace Lannetra.Service.Intranet.Travel
 
             foreach (IReceipt travelReceipt in travel.ReceiptCollection)
             {
-                if (trip.Receipts.SingleOrDefault(r => Int32.Parse(r.Id, CultureInfo.InvariantCulture) == travelReceipt.Id) == null)
+                if (trip.Receipts.SingleOrDefault(r => !String.IsNullOrEmpty(r.Id) && Int32.Parse(r.Id, CultureInfo.InvariantCulture) == travelReceipt.Id) == null)
                 {
                     rcTravelCollection.Add(travelReceipt);
                 }

@@ -91,9 +91,9 @@ namespace Backend.Tests
             string company = Company();
             string receiptTypes = Get(company + "/receiptTypes/");
             Assert.DoesNotContain("Taxi (alt)", receiptTypes);
-            // flag 1026: end date shown, breakfast question; tax key "not allowed" gives the reduced VAT type
+            // flag 1026: end date shown, breakfast question; tax key "not allowed" gives no VAT type
             Assert.Contains("\"DisplayProperties\":1,\"Name\":\"Übernachtung\",\"ReceiptTypeId\":7,\"TaxKey\":1,\"VatType\":1,\"YesNoQuestion\":\"Pauschale Kürzung für Frühstück ?\",\"YesNoQuestionType\":2", receiptTypes);
-            Assert.Contains("\"Name\":\"Bewirtung\",\"ReceiptTypeId\":4,\"TaxKey\":2,\"VatType\":1", receiptTypes);
+            Assert.Contains("\"Name\":\"Bewirtung\",\"ReceiptTypeId\":4,\"TaxKey\":2,\"VatType\":0", receiptTypes);
             Assert.Equal("[{\"Formats\":[],\"Id\":\"1\",\"Resources\":[],\"Name\":\"Bar (privat)\",\"Payer\":0},{\"Formats\":[],\"Id\":\"2\",\"Resources\":[],\"Name\":\"Firmenkreditkarte\",\"Payer\":1}]",
                 Get(company + "/paymentTypes/"));
         }
@@ -107,6 +107,9 @@ namespace Backend.Tests
             Assert.Contains("\"ForeignCountryName\":\"Paris\"", Get(company + "/foreignCountries?departureDate=01.06.2024&expenseGroupId=1&isCity=true"));
             Assert.Contains("\"ForeignCurrencyRate\":0.95,\"ForeignCurrencyShortName\":\"CHF\",\"Status\":0", Get(company + "/foreignCurrencies?receiptDate=01.06.2024"));
             Assert.Contains("\"ForeignCurrencyRate\":null,\"ForeignCurrencyShortName\":\"CHF\",\"Status\":1", Get(company + "/foreignCurrencies?receiptDate=01.02.2025"));
+            string token = company.Split('/')[1];
+            Assert.Contains("Frankreich", TestBackend.Wcf<ITravelManager, IList<TravelExpensesForeignCountry>>(client => client.GetForeignCountries(token, "1", new DateTime(2024, 6, 1), 2, false)).Select(c => c.ForeignCountryName));
+            Assert.Contains("CHF", TestBackend.Wcf<ITravelManager, IList<TravelExpensesForeignCurrency>>(client => client.GetForeignCurrencies(token, "1", new DateTime(2024, 6, 1))).Select(c => c.ForeignCurrencyShortName));
             Assert.Equal("{\"CurrencyFromId\":3,\"CurrencyToId\":1,\"ExchangeRate\":1.1,\"Unit\":1}",
                 Get(company + "/updateCurrencyExchangeRate?currencyFromId=3&currencyToId=1&newExchangeRate=1.1"));
             Assert.Equal(1.1, TestBackend.CompanyScalar("SELECT EXCHANGE_RATE FROM CURRENCY_EXCHANGE_RATE WHERE CURRENCY_FROM_ID = 3"));
@@ -121,6 +124,7 @@ namespace Backend.Tests
             Assert.Contains("{\"DatabaseFieldName\":\"RK_REISE_SZABFAHRTSORT\",\"DatabaseFieldSize\":60,\"ModelFieldName\":\"Trip.Departure\"}", sizes);
             Assert.Contains("{\"DatabaseFieldName\":\"RK_TAG_SZMINIBARNAME\",\"DatabaseFieldSize\":40,\"ModelFieldName\":\"DailyCalculation.MinibarName\"}", sizes);
             Assert.Contains("{\"DatabaseFieldName\":\"RK_REISE_NUMBER\",\"DatabaseFieldSize\":20,\"ModelFieldName\":null}", sizes);
+            Assert.Contains(60, TestBackend.Wcf<ITravelManager, IList<TravelExpensesDatabaseColumnSize>>(client => client.GetDatabaseColumnSizes(company.Split('/')[1], "1")).Select(c => c.DatabaseFieldSize));
             int first = int.Parse(Regex.Match(Get(company + "/nextSynchronizedReceiptNumber?departureDate=01.03.2025"), "^\"B25-(\\d{5})\"$").Groups[1].Value);
             Assert.Equal("\"B25-" + (first + 1).ToString("D5") + "\"", Get(company + "/nextSynchronizedReceiptNumber?departureDate=20.12.2025"));
         }
@@ -172,6 +176,9 @@ namespace Backend.Tests
             Assert.Equal(new[] { 12.5m, 30m }, longer.Receipts.Select(r => r.Gross));
             Assert.Equal(kept, longer.Receipts[0].Id);
             Assert.DoesNotContain(removed, longer.Receipts.Select(r => r.Id));
+
+            Get(save + Uri.EscapeDataString(TripJson(trip.Id, day, day.AddDays(2), 3, ReceiptJson(kept, 2, 12.5m, null, day), ReceiptJson(longer.Receipts[1].Id, 1, 30m, null, day.AddDays(1)), ReceiptJson("", 5, 4m, null, day))));
+            Assert.Equal(new[] { 12.5m, 30m, 4m }, ReadTrip(Get(company + "/employees/1/trips/" + trip.Id)).Receipts.Select(r => r.Gross));
 
             Get(save + Uri.EscapeDataString(TripJson(trip.Id, day, day.AddHours(9), 1, ReceiptJson(kept, 2, 12.5m, null, day))));
             Assert.Equal(1L, TestBackend.CompanyScalar("SELECT COUNT(*) FROM RK_TAG WHERE TRAVEL_ID = " + trip.Id));
