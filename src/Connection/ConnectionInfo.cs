@@ -148,7 +148,7 @@ namespace Lannetra.Service.Intranet.Connection
 
         public InternetRelayCredentials RequestInternetRelayCredentials()
         {
-            return RequestInternetRelayCredentials((IProgress<string>)null);
+            return RequestInternetRelayCredentials(null);
         }
 
         public InternetRelayCredentials RequestInternetRelayCredentialsNew(string originalTenantId, IProgress<string> progress = null)

@@ -699,9 +699,7 @@ namespace Lannetra.Service.Intranet.Connection
           }
           else
           {
-            var ex = new System.Web.HttpException((int)HttpStatusCode.NotFound, "url nicht gefunden");
-            ex.GetHttpCode();
-            throw ex;
+            throw new System.Web.HttpException((int)HttpStatusCode.NotFound, "url nicht gefunden");
           }
         }
       }

@@ -499,7 +499,7 @@ namespace Lannetra.Service.Intranet.Connection
                         {
                             while (true)
                             {
-                                int read = cryptoStream.Read(buffer, 0, 4096);
+                                int read = cryptoStream.Read(buffer, 0, buffer.Length);
                                 if (read == 0)
                                     break;
                                 Array.Resize(ref resultBuffer, bytesRead + read);

@@ -56,14 +56,14 @@ namespace Lannetra.Service.Intranet.Connection
                     // we are in separate thread, where the session's providers are not usable -clone them
                     Log<RequestScope>.Debug(CultureInfo.InvariantCulture, "In different thread, cloning providers");
 
-                    _clonedGlobalProvider = (IDatabaseProvider)((ICloneable)globalProvider).Clone();
+                    _clonedGlobalProvider = (IDatabaseProvider)globalProvider.Clone();
                     globalProvider = _clonedGlobalProvider;
                     //Note: if we ever remove the global database connection, the next line must be removed too
                     EntityContextScope.Current.SetProviderInstance(globalProvider);
                     // now simulate, that we still use the same (root folder) database:
                     if (companyProvider != null)
                     {
-                        _clonedCompanyProvider = (IDatabaseProvider)((ICloneable)companyProvider).Clone();
+                        _clonedCompanyProvider = (IDatabaseProvider)companyProvider.Clone();
                         // copy the connection string settings, otherwise we will use the (iSaldo!) root
                         _clonedCompanyProvider[DatabaseParameter.Folder] = companyProvider[DatabaseParameter.Folder];
                         _clonedCompanyProvider[DatabaseParameter.ConnectString] = companyProvider[DatabaseParameter.ConnectString];
@@ -142,7 +142,7 @@ namespace Lannetra.Service.Intranet.Connection
                 return;
             }
 
-            ((IDisposable)DatabaseSessionManager.CompanyManager).Dispose();
+            DatabaseSessionManager.CompanyManager.Dispose();
 
             if (_companyConnection != null)
             {
@@ -152,7 +152,7 @@ namespace Lannetra.Service.Intranet.Connection
 
             if (_clonedCompanyProvider != null)
             {
-                ((IDisposable)_clonedCompanyProvider).Dispose();
+                _clonedCompanyProvider.Dispose();
                 _clonedCompanyProvider = null;
             }
 
@@ -164,7 +164,7 @@ namespace Lannetra.Service.Intranet.Connection
 
             if (_clonedGlobalProvider != null)
             {
-                ((IDisposable)_clonedGlobalProvider).Dispose();
+                _clonedGlobalProvider.Dispose();
                 _clonedGlobalProvider = null;
             }
 

@@ -41,14 +41,12 @@ namespace Lannetra.Service.Intranet.Connection.Encryption
                 Version = DateTime.MaxValue.Ticks - DateTime.UtcNow.Ticks
             };
 
-            var encryptionDataToPersist2 = encryptionDataToPersist;
-
             // Keys are stored locally only after registration for the tenant succeeds; on failure
             // nothing is saved or cached.
-            var success = ConnectionInfo.RegisterEncryptionData(tenantId, encryptionDataToPersist2);
+            var success = ConnectionInfo.RegisterEncryptionData(tenantId, encryptionDataToPersist);
             if (success)
             {
-                PersistEncryptionData(encryptionDataToPersist2);
+                PersistEncryptionData(encryptionDataToPersist);
             }
         }
 

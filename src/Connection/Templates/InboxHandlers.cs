@@ -69,7 +69,7 @@ namespace Lannetra.Service.Intranet.Connection.Templates
 
                 string contents = item1.Contents;
                 HandleFailureFromChangeset511649(ref contents);
-                RequestListItem item2 = (RequestListItem)Deserialize<RequestListItem>(contents);
+                RequestListItem item2 = Deserialize<RequestListItem>(contents);
 
                 //im Json Date.minvalue als "0001-01-01T00:00:00" und nicht als xsi:nil="true" übertragen. !
                 if (item2.written == DateTime.MinValue)
@@ -84,12 +84,11 @@ namespace Lannetra.Service.Intranet.Connection.Templates
 
                 if (is2020OrLater)
                 {
-                    AbsenceRequestItem absenceRequestItem = (AbsenceRequestItem) Deserialize<AbsenceRequestItem>(contents);
+                    AbsenceRequestItem absenceRequestItem = Deserialize<AbsenceRequestItem>(contents);
                     InboxItemV2Content item3 = new InboxItemV2Content(item1, item2, absenceRequestItem)
                     {
                         AttachmentList = GetAttachmentList(tce.token, tce.company, guid)
                     };
-                    DataContractJsonSerializer jsonSerializer = new DataContractJsonSerializer(typeof (InboxItemV2Content));
                     return SecureHttp.SecureHttpImpl.SerializeToJson(item3);
                 }
                 else
@@ -146,7 +145,7 @@ namespace Lannetra.Service.Intranet.Connection.Templates
                     tce = TweakEmployeeIdFromForAngularFilter(tce, area2, item1);
                     string contents = item1.Contents;
                     HandleFailureFromChangeset511649(ref contents);
-                    RequestListItem item2 = (RequestListItem)Deserialize<RequestListItem>(contents);
+                    RequestListItem item2 = Deserialize<RequestListItem>(contents);
 
                     // wenn mittendrin ein Fehler passiert, den aktuellen Schleifenablauf weiter machen lassen
                     InboxItemV2 item3 = new InboxItemV2(item1, item2);
@@ -211,10 +210,9 @@ namespace Lannetra.Service.Intranet.Connection.Templates
 
         internal static T Deserialize<T>(string json)
         {
-            T obj = Activator.CreateInstance<T>();
             using (MemoryStream ms = new MemoryStream(UnicodeEncoding.Unicode.GetBytes(json)))
             {
-                DataContractJsonSerializer serializer = new DataContractJsonSerializer(obj.GetType());
+                DataContractJsonSerializer serializer = new DataContractJsonSerializer(typeof(T));
                 
 
                 return (T)serializer.ReadObject(ms);
