@@ -537,14 +537,14 @@ namespace Lannetra.Service.Intranet.Connection
             string fileName = Path.Combine(DataPath, "LX_Dasi.dat");
             if (File.Exists(fileName))
             {
-                string text = File.ReadAllText(fileName);
-                int num = text.IndexOf("Aktiv=", StringComparison.Ordinal);
-                if (num >= 0)
+                string contents = File.ReadAllText(fileName);
+                int markerIndex = contents.IndexOf("Aktiv=", StringComparison.Ordinal);
+                if (markerIndex >= 0)
                 {
                     // Reads the single character right after "Aktiv=" (6 characters long); only
                     // '1' counts as running. If the marker ends the file, the index is past the
                     // end, which throws.
-                    DasiRunning = text[num + 6] == '1';
+                    DasiRunning = contents[markerIndex + 6] == '1';
                 }
             }
         }
@@ -574,10 +574,10 @@ namespace Lannetra.Service.Intranet.Connection
             // Keep a max of 2 permanent connections, except when dasi is running
             // If too many are closed because of max count, DASI might fail later
             int max = _permanentConnectionDictionary.Count > 2 ? 1 : 60;
-            List<string> list = new List<string>();
-            foreach (string text in _permanentConnectionDictionary.Keys)
+            List<string> removals = new List<string>();
+            foreach (string connectionName in _permanentConnectionDictionary.Keys)
             {
-                PermanentConnectioninfo permanentConnectionInfo = _permanentConnectionDictionary[text];
+                PermanentConnectioninfo permanentConnectionInfo = _permanentConnectionDictionary[connectionName];
                 // While the data backup is running, or when forced, every permanent connection is
                 // closed regardless of idle time.
                 if ((DasiRunning || force) ||
@@ -585,21 +585,21 @@ namespace Lannetra.Service.Intranet.Connection
                 {
                     // The close is handed to the permanent-connection thread and waited on, so
                     // each scope is disposed on the thread that created it.
-                    var request = new DisposePermanentConnectionRequest { PermanentConnectionName = text };
+                    var request = new DisposePermanentConnectionRequest { PermanentConnectionName = connectionName };
                     PermanentConnectionRequestQueue.Add(request);
                     request.Result.Task.Wait();
-                    list.Add(text);
+                    removals.Add(connectionName);
                 }
             }
             // Removal happens after the loop over the keys, so the dictionary is not changed while
             // it is still being walked.
-            foreach (string text in list)
+            foreach (string connectionName in removals)
             {
                 LoggingFW.Log<DatabaseSessionManager>.Info(CultureInfo.InvariantCulture, "removing permanent connection: {0}",
-                                                     text);
+                                                     connectionName);
 
                 PermanentConnectioninfo value;
-                _permanentConnectionDictionary.TryRemove(text, out value);
+                _permanentConnectionDictionary.TryRemove(connectionName, out value);
 
             }
         }
@@ -892,10 +892,10 @@ namespace Lannetra.Service.Intranet.Connection
                     _serverName = "LXDBEZ";
                     using (RegistryKey registryKey = Registry.LocalMachine)
                     {
-                        const string text = @"SOFTWARE\Tallatix\Tallatix professional";
-                        using (RegistryKey registryKey2 = registryKey.OpenSubKey(text))
+                        const string professionalKeyPath = @"SOFTWARE\Tallatix\Tallatix professional";
+                        using (RegistryKey professionalKey = registryKey.OpenSubKey(professionalKeyPath))
                         {
-                            _serverName = (string)registryKey2.GetValue("EngineName");
+                            _serverName = (string)professionalKey.GetValue("EngineName");
                             return _serverName;
                         }
                     }
@@ -913,16 +913,16 @@ namespace Lannetra.Service.Intranet.Connection
                     //Try Tallatix professional for VisualStudio Tests, otherwise Tallatix Server in UseProduksi
                     using (RegistryKey tallatixProfessionalHklm = Registry.LocalMachine)
                     {
-                        const string text = @"SOFTWARE\Tallatix\Tallatix professional\Verzeichnisse";
-                        RegistryKey registryKey = tallatixProfessionalHklm.OpenSubKey(text);
+                        const string professionalKeyPath = @"SOFTWARE\Tallatix\Tallatix professional\Verzeichnisse";
+                        RegistryKey registryKey = tallatixProfessionalHklm.OpenSubKey(professionalKeyPath);
                         if (registryKey != null)
                         {
                             _databasePath = (string)registryKey.GetValue("Datenbank");
                         }
                         else
                         {
-                            const string text2 = @"SOFTWARE\Tallatix\Server\Verzeichnisse";
-                            registryKey = tallatixProfessionalHklm.OpenSubKey(text2);
+                            const string serverKeyPath = @"SOFTWARE\Tallatix\Server\Verzeichnisse";
+                            registryKey = tallatixProfessionalHklm.OpenSubKey(serverKeyPath);
 
                             if (registryKey == null)
                             {
@@ -948,26 +948,26 @@ namespace Lannetra.Service.Intranet.Connection
                 {
                     using (RegistryKey registryKey = Registry.LocalMachine)
                     {
-                        const string text = @"SOFTWARE\Tallatix\Tallatix professional\Verzeichnisse";
-                        RegistryKey registryKey2 = registryKey.OpenSubKey(text);
-                        if (registryKey2 != null)
+                        const string professionalKeyPath = @"SOFTWARE\Tallatix\Tallatix professional\Verzeichnisse";
+                        RegistryKey directoriesKey = registryKey.OpenSubKey(professionalKeyPath);
+                        if (directoriesKey != null)
                         {
-                            _dataPath = (string)registryKey2.GetValue("Daten");
+                            _dataPath = (string)directoriesKey.GetValue("Daten");
                         }
                         else
                         {
-                            const string text2 = @"SOFTWARE\Tallatix\Server\Verzeichnisse";
-                            registryKey2 = registryKey.OpenSubKey(text2);
-                            if (registryKey2 == null)
+                            const string serverKeyPath = @"SOFTWARE\Tallatix\Server\Verzeichnisse";
+                            directoriesKey = registryKey.OpenSubKey(serverKeyPath);
+                            if (directoriesKey == null)
                             {
                                 throw new InvalidOperationException("Reg Path doesn't exist");
                             }
-                            _dataPath = (string)registryKey2.GetValue("DatenRoot");
+                            _dataPath = (string)directoriesKey.GetValue("DatenRoot");
                             // On a server install, the data folder is <DatenRoot>\Daten; the
                             // backup marker file is watched there.
                             _dataPath = Path.Combine(_dataPath, "Daten");
                         }
-                        registryKey2.Close();
+                        directoriesKey.Close();
                     }
                 }
                 return _dataPath;

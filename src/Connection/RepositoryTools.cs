@@ -87,18 +87,18 @@ namespace Lannetra.Service.Intranet.Connection
 
         private static void DecryptFile(string pathCrypted, string pathOut)
         {
-            string wowKey, wowIV;
-            CryptorCom crypter = GetCrypter(out wowKey, out wowIV);
+            string key, iv;
+            CryptorCom crypter = GetCrypter(out key, out iv);
 
-            crypter.DecryptFileToFile(pathCrypted, pathOut, wowKey, wowIV);
+            crypter.DecryptFileToFile(pathCrypted, pathOut, key, iv);
         }
 
         private static void EncryptFile(string pathIn, string pathCrypted)
         {
-            string wowKey, wowIV;
-            CryptorCom crypter = GetCrypter(out wowKey, out wowIV);
+            string key, iv;
+            CryptorCom crypter = GetCrypter(out key, out iv);
 
-            crypter.EncryptFileToFile(pathIn, pathCrypted, wowKey, wowIV);
+            crypter.EncryptFileToFile(pathIn, pathCrypted, key, iv);
         }
 
         private static CryptorCom GetCrypter(out string key, out string iv)

@@ -69,33 +69,33 @@ namespace Lannetra.Service.Intranet.Connection.Templates
 
                 string contents = item1.Contents;
                 HandleFailureFromChangeset511649(ref contents);
-                RequestListItem item2 = Deserialize<RequestListItem>(contents);
+                RequestListItem request = Deserialize<RequestListItem>(contents);
 
                 //im Json Date.minvalue als "0001-01-01T00:00:00" und nicht als xsi:nil="true" übertragen. !
-                if (item2.written == DateTime.MinValue)
+                if (request.written == DateTime.MinValue)
                 {
-                    item2.written = new DateTime(1999, 1, 1);
+                    request.written = new DateTime(1999, 1, 1);
                 }
 
-                if (item2.changed == DateTime.MinValue)
+                if (request.changed == DateTime.MinValue)
                 {
-                    item2.changed = new DateTime(1999, 1, 1);
+                    request.changed = new DateTime(1999, 1, 1);
                 }
 
                 if (is2020OrLater)
                 {
                     AbsenceRequestItem absenceRequestItem = Deserialize<AbsenceRequestItem>(contents);
-                    InboxItemV2Content item3 = new InboxItemV2Content(item1, item2, absenceRequestItem)
+                    InboxItemV2Content inboxItem = new InboxItemV2Content(item1, request, absenceRequestItem)
                     {
                         AttachmentList = GetAttachmentList(tce.token, tce.company, guid)
                     };
-                    return SecureHttp.SecureHttpImpl.SerializeToJson(item3);
+                    return SecureHttp.SecureHttpImpl.SerializeToJson(inboxItem);
                 }
                 else
                 {
-                    InboxItemV2 item3 = new InboxItemV2(item1, item2)
+                    InboxItemV2 inboxItem = new InboxItemV2(item1, request)
                                             {AttachmentList = GetAttachmentList(tce.token, tce.company, guid)};
-                    return SecureHttp.SecureHttpImpl.SerializeToJson(item3);
+                    return SecureHttp.SecureHttpImpl.SerializeToJson(inboxItem);
                 }
             }
             catch (Exception ex)
@@ -145,13 +145,13 @@ namespace Lannetra.Service.Intranet.Connection.Templates
                     tce = TweakEmployeeIdFromForAngularFilter(tce, area2, item1);
                     string contents = item1.Contents;
                     HandleFailureFromChangeset511649(ref contents);
-                    RequestListItem item2 = Deserialize<RequestListItem>(contents);
+                    RequestListItem request = Deserialize<RequestListItem>(contents);
 
                     // wenn mittendrin ein Fehler passiert, den aktuellen Schleifenablauf weiter machen lassen
-                    InboxItemV2 item3 = new InboxItemV2(item1, item2);
+                    InboxItemV2 inboxItem = new InboxItemV2(item1, request);
                     try
                     {
-                        SecureHttp.SecureHttpImpl.SerializeToJson(item3);
+                        SecureHttp.SecureHttpImpl.SerializeToJson(inboxItem);
                     }
                     catch (Exception ex)
                     {
@@ -159,23 +159,23 @@ namespace Lannetra.Service.Intranet.Connection.Templates
                         continue;
                     }
 
-                    item3.AttachmentList = GetAttachmentList(tce.token, tce.company, item3.Guid);
-                    inboxItems.Add(item3);
+                    inboxItem.AttachmentList = GetAttachmentList(tce.token, tce.company, inboxItem.Guid);
+                    inboxItems.Add(inboxItem);
 
-                    item2.Specifier = item3.Specifier;
-                    item2.Guid = item3.Guid;
-                    item2.Area = item3.Area;
+                    request.Specifier = inboxItem.Specifier;
+                    request.Guid = inboxItem.Guid;
+                    request.Area = inboxItem.Area;
 
                     //im Json Date.minvalue als "0001-01-01T00:00:00" und nicht als xsi:nil="true" übertragen. !
 
-                    if (item2.written == DateTime.MinValue)
+                    if (request.written == DateTime.MinValue)
                     {
-                        item2.written = new DateTime(1999, 1, 1);
+                        request.written = new DateTime(1999, 1, 1);
                     }
 
-                    if (item2.changed == DateTime.MinValue)
+                    if (request.changed == DateTime.MinValue)
                     {
-                        item2.changed = new DateTime(1999, 1, 1);
+                        request.changed = new DateTime(1999, 1, 1);
                     }
                 }
                 catch (Exception ex)
@@ -198,14 +198,14 @@ namespace Lannetra.Service.Intranet.Connection.Templates
             return name != "." && name != ".." && name.IndexOfAny(Path.GetInvalidFileNameChars()) < 0;
         }
 
-        private static TokenComanyEmployee TweakEmployeeIdFromForAngularFilter(TokenComanyEmployee id, string area2, InboxItemV1 item1)
+        private static TokenComanyEmployee TweakEmployeeIdFromForAngularFilter(TokenComanyEmployee tce, string area2, InboxItemV1 item1)
         {
             if (item1.EmployeeIdFrom == "0" && area2 == "startseite")
             {
-                item1.EmployeeIdFrom = id.usersEmployee;
+                item1.EmployeeIdFrom = tce.usersEmployee;
             }
 
-            return id;
+            return tce;
         }
 
         internal static T Deserialize<T>(string json)

@@ -15,8 +15,8 @@ namespace Lannetra.Service.Intranet.Connection.Templates
 
         private static string GetTiere(System.UriTemplateMatch match, NameValueCollection boundVariables)
         {
-            var voTE = new TokenComanyEmployee(match);
-            ConnectionManager.CheckRights(voTE.token, voTE.company, voTE.usersEmployee);
+            var tce = new TokenComanyEmployee(match);
+            ConnectionManager.CheckRights(tce.token, tce.company, tce.usersEmployee);
 
             var type = boundVariables["type"];
             var groesse = boundVariables["groesse"];
