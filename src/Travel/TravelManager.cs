@@ -103,18 +103,18 @@ namespace Lannetra.Service.Intranet.Travel
         {
             CheckRights(token, companyId);
 
-            List<TravelExpensesTaxRates> options = new List<TravelExpensesTaxRates>();
+            List<TravelExpensesTaxRates> taxRates = new List<TravelExpensesTaxRates>();
             using (new RequestScope(token, companyId))
             {
                 foreach (ITaxRate taxRateEntry in TravelExpensesManager.LoadTaxRates())
                 {
                     string id = taxRateEntry.Id.ToString(CultureInfo.CurrentCulture);
-                    options.Add(new TravelExpensesTaxRates(id, taxRateEntry));
+                    taxRates.Add(new TravelExpensesTaxRates(id, taxRateEntry));
                     taxRateEntry.Dispose();
                 }
             }
 
-            return options;
+            return taxRates;
         }
 
         public TravelExpensesTaxRates GetValidTaxRates(string token, string companyId,DateTime travelDepartureDate)
@@ -137,11 +137,11 @@ namespace Lannetra.Service.Intranet.Travel
             List<TravelExpensesBookingStatus> statiList = new List<TravelExpensesBookingStatus>();
             using (new RequestScope(token, companyId))
             {
-                foreach (IBookingStatus optionsEntry in TravelExpensesManager.LoadBookingStatuses())
+                foreach (IBookingStatus bookingStatusEntry in TravelExpensesManager.LoadBookingStatuses())
                 {
-                    string id = optionsEntry.Id.ToString(CultureInfo.CurrentCulture);
-                    statiList.Add(new TravelExpensesBookingStatus(id, optionsEntry));
-                    optionsEntry.Dispose();
+                    string id = bookingStatusEntry.Id.ToString(CultureInfo.CurrentCulture);
+                    statiList.Add(new TravelExpensesBookingStatus(id, bookingStatusEntry));
+                    bookingStatusEntry.Dispose();
                 }
             }
 
@@ -161,11 +161,11 @@ namespace Lannetra.Service.Intranet.Travel
             List<TravelExpensesCar> carList = new List<TravelExpensesCar>();
             using (new RequestScope(token, companyId))
             {
-                foreach (ICar optionsEntry in TravelExpensesManager.LoadAllCars())
+                foreach (ICar carEntry in TravelExpensesManager.LoadAllCars())
                 {
-                    string id = optionsEntry.Id.ToString(CultureInfo.CurrentCulture);
-                    carList.Add(new TravelExpensesCar(id, optionsEntry));
-                    optionsEntry.Dispose();
+                    string id = carEntry.Id.ToString(CultureInfo.CurrentCulture);
+                    carList.Add(new TravelExpensesCar(id, carEntry));
+                    carEntry.Dispose();
                 }
             }
 
@@ -281,13 +281,13 @@ namespace Lannetra.Service.Intranet.Travel
                 Int32 employeeInt = Convert.ToInt32(employeeId, CultureInfo.InvariantCulture);
 
                 // Lade alle Reisen des Mitarbeiters aus der Datenbank
-                IList<ITravel> travelIdList = TravelExpensesManager.LoadAllTravelsForEmployee(employeeInt);
+                IList<ITravel> travelList = TravelExpensesManager.LoadAllTravelsForEmployee(employeeInt);
 
                 // suche alle Anträge des Mitarbeiters
                 ILookup<int?, ITravelRequestInfo> requests = TravelExpensesManager.GetTravelRequestsByEmployee(employeeInt, false)
                     .ToLookup(r => r.TravelId, r => r);
 
-                foreach (ITravel travel in travelIdList)
+                foreach (ITravel travel in travelList)
                 {
                     TripBase trip = new TripBase(travel.Id.ToString(), travel, false);
                     tripList.Add(trip);
@@ -356,22 +356,22 @@ namespace Lannetra.Service.Intranet.Travel
             using (new RequestScope(token, companyId))
             {
                 IList<int> travelIdList = TravelExpensesManager.GetTravelIdsByZeitraum(employeeInt, beginn, ende);
-                foreach (int t in travelIdList)
+                foreach (int travelId in travelIdList)
                 {
-                    using (ITravel travelEntry = TravelExpensesManager.LoadTravelById(employeeInt, t))
+                    using (ITravel travelEntry = TravelExpensesManager.LoadTravelById(employeeInt, travelId))
                     {
                         
                         if (travelEntry == null)
                         {
-                            LogManager.GetCurrentClassLogger()?.Error($"Travel with ID {t} returned null for company {companyId} and employee {employeeId} - ignored");
+                            LogManager.GetCurrentClassLogger()?.Error($"Travel with ID {travelId} returned null for company {companyId} and employee {employeeId} - ignored");
                             continue;
                         }
-                        var requestInfo = TravelExpensesManager.GetTravelRequestInfoByTravelId(t);
-                        var reisedruck = TravelExpensesManager.GetCalculatedDataByTravelId(t);
-                        Trip trip = new Trip(t.ToString(), travelEntry, requestInfo, reisedruck)
+                        var requestInfo = TravelExpensesManager.GetTravelRequestInfoByTravelId(travelId);
+                        var reisedruck = TravelExpensesManager.GetCalculatedDataByTravelId(travelId);
+                        Trip trip = new Trip(travelId.ToString(), travelEntry, requestInfo, reisedruck)
                         {
-                            DocumentNames = TravelDocumentManager.GetDocumentNamesByTravelId(t),
-                            ExpenseGroupName = TravelExpensesManager.GetSpesengruppeName(t)
+                            DocumentNames = TravelDocumentManager.GetDocumentNamesByTravelId(travelId),
+                            ExpenseGroupName = TravelExpensesManager.GetSpesengruppeName(travelId)
                         };
                         tripList.Add(trip);
                     }
@@ -961,17 +961,17 @@ namespace Lannetra.Service.Intranet.Travel
         {
             // Deallokate every IReceipt TravelObject which is not part of the transfered List<Receipt>
             // e.g. has no counterpart with the same id
-            var rcTravelCollection = new List<IReceipt>();
+            var receiptsToRemove = new List<IReceipt>();
 
             foreach (IReceipt travelReceipt in travel.ReceiptCollection)
             {
                 if (trip.Receipts.SingleOrDefault(r => !String.IsNullOrEmpty(r.Id) && Int32.Parse(r.Id, CultureInfo.InvariantCulture) == travelReceipt.Id) == null)
                 {
-                    rcTravelCollection.Add(travelReceipt);
+                    receiptsToRemove.Add(travelReceipt);
                 }
             }
 
-            foreach (IReceipt rc in rcTravelCollection)
+            foreach (IReceipt rc in receiptsToRemove)
             {
                 //Delete DataKontrollbeleg
                 TravelExpensesManager.RemoveReceiptReferences(rc);
