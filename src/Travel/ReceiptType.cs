@@ -35,17 +35,17 @@ namespace Lannetra.Service.Intranet.Travel
 
       // The low bits of ScreenFlag choose at most one question, with bit 1 first, then 2, then 4.
       // A flag of 6 therefore gets only the breakfast question.
-      if (((int)receiptType.ScreenFlag & 1) != 0)
+      if ((receiptType.ScreenFlag & 1) != 0)
       {
         this.YesNoQuestionType = YesNoQuestionType.MoreThan50KM;
         this.YesNoQuestion = "Mehr als 50 KM ?";
       }
-      else if (((int)receiptType.ScreenFlag & 2) != 0)
+      else if ((receiptType.ScreenFlag & 2) != 0)
       {
         this.YesNoQuestionType = YesNoQuestionType.WithBreakfast;
         this.YesNoQuestion = "Pauschale Kürzung für Frühstück ?";
       }
-      else if (((int)receiptType.ScreenFlag & 4) != 0)
+      else if ((receiptType.ScreenFlag & 4) != 0)
       {
         this.YesNoQuestionType = YesNoQuestionType.WithLegalSpecifications;
         this.YesNoQuestion = "Gesetzliche Angaben ?";
@@ -59,7 +59,7 @@ namespace Lannetra.Service.Intranet.Travel
       // ShowEndDate comes from bit 1024 and ShowLiters from VehicleRelevant. The two are
       // independent and can be combined.
       this.DisplayProperties = DisplayProperties.None;
-      if (((int)receiptType.ScreenFlag & 1024) != 0)
+      if ((receiptType.ScreenFlag & 1024) != 0)
       {
         this.DisplayProperties |= DisplayProperties.ShowEndDate;
       }

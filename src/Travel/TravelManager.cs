@@ -120,8 +120,7 @@ namespace Lannetra.Service.Intranet.Travel
         public TravelExpensesTaxRates GetValidTaxRates(string token, string companyId,DateTime travelDepartureDate)
         {
 
-            var result = GetTaxRates(token, companyId).OrderBy(x => x.ValidFrom).LastOrDefault(item => item.ValidFrom <= travelDepartureDate);
-            return result;
+            return GetTaxRates(token, companyId).OrderBy(x => x.ValidFrom).LastOrDefault(item => item.ValidFrom <= travelDepartureDate);
         }
 
         /// <summary>
@@ -293,7 +292,7 @@ namespace Lannetra.Service.Intranet.Travel
                     tripList.Add(trip);
                     var request = requests[travel.Id].FirstOrDefault();
                     int numericRequestState = 0;
-                    if (((request != null) && (request.RequestState != null)))
+                    if (request != null && request.RequestState != null)
                     {
                         numericRequestState = request.RequestState ?? 0;
                     }
@@ -682,8 +681,7 @@ namespace Lannetra.Service.Intranet.Travel
             {
                 return "direct:<html><head><body style='font-family:Calibri'><h1 align='center'>Die angeforderte Datei existiert nicht oder konnte nicht gelesen werden</h1></body></head></html>";
             }
-            string result = "binary:" + MimeMapping.GetMimeMapping(fileName) + ":" + content;
-            return result;
+            return "binary:" + MimeMapping.GetMimeMapping(fileName) + ":" + content;
 
         }
 
@@ -1010,7 +1008,7 @@ namespace Lannetra.Service.Intranet.Travel
         {
             get
             {
-                return new decimal(60, 0, 0, false, 1);
+                return 6.0m;
             }
         }
         
