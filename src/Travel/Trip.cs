@@ -46,7 +46,7 @@ namespace Lannetra.Service.Intranet.Travel
         /// Departure and arrival dates must have values, because .Value throws on null.
         /// reisedruckdaten is optional, and without it Berechnungsdaten keeps its empty defaults.
         /// </summary>
-        internal Trip(string id, Lannetra.TravelExpenses.Interfaces.ITravel travel, Lannetra.TravelExpenses.Interfaces.ITravelRequestInfo request, Lannetra.TravelExpenses.Interfaces.IMyCenterReisedruckdaten reisedruckdaten = null)
+        internal Trip(string id, ITravel travel, ITravelRequestInfo request, IMyCenterReisedruckdaten reisedruckdaten = null)
             : base(id)
         {
             Waypoints = new List<string>();
@@ -58,9 +58,9 @@ namespace Lannetra.Service.Intranet.Travel
             // so "A; B" gives "A" and "B"; a trailing ';' still adds an empty entry.
             if (!string.IsNullOrEmpty(travel.CrossingLocation))
             {
-                foreach (string t in travel.CrossingLocation.Split(';'))
+                foreach (string waypoint in travel.CrossingLocation.Split(';'))
                 {
-                    Waypoints.Add(t.Trim());
+                    Waypoints.Add(waypoint.Trim());
                 }
             }
 
@@ -90,14 +90,14 @@ namespace Lannetra.Service.Intranet.Travel
 
             // Child ids are formatted with the invariant culture, so the string ids do not depend
             // on the server's locale.
-            foreach (IReceipt r in travel.ReceiptCollection)
+            foreach (IReceipt receipt in travel.ReceiptCollection)
             {
-                Receipts.Add(new Receipt(r.Id.ToString(CultureInfo.InvariantCulture), r, travel));
+                Receipts.Add(new Receipt(receipt.Id.ToString(CultureInfo.InvariantCulture), receipt, travel));
             }
 
-            foreach (ITravelDailyCalculation x in travel.DailyCalculationCollection)
+            foreach (ITravelDailyCalculation dailyCalculation in travel.DailyCalculationCollection)
             {
-                DailyCalculations.Add(new DailyCalculation(x.Id.ToString(CultureInfo.InvariantCulture), x));
+                DailyCalculations.Add(new DailyCalculation(dailyCalculation.Id.ToString(CultureInfo.InvariantCulture), dailyCalculation));
             }
 
             if (reisedruckdaten != null)

@@ -46,9 +46,9 @@ namespace Lannetra.Service.Intranet.Travel
             // split on ';' untrimmed, so "A; B" gives "A" and " B".
             if (!string.IsNullOrEmpty(travel.CrossingLocation.Trim()))
             {
-                foreach (string t in travel.CrossingLocation.Split(';'))
+                foreach (string waypoint in travel.CrossingLocation.Split(';'))
                 {
-                    WaypointList.Add(t);
+                    WaypointList.Add(waypoint);
                 }
             }
             Destination = travel.TargetLocation;
