@@ -22,7 +22,7 @@ namespace Lannetra.Service.Intranet.Absence
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single)]  // we want a Singleton; this instance is needed for DutyTimes because of worker methods
     public class AbsenceManager : ConnectionManager, IAbsenceManager
     {
-        private static readonly System.Collections.Generic.Dictionary<string, int> _emloyeeDitionary = new Dictionary<string, int>();
+        private static readonly Dictionary<string, int> _employeeDictionary = new Dictionary<string, int>();
 
         public AbsenceManager()
         {
@@ -32,11 +32,11 @@ namespace Lannetra.Service.Intranet.Absence
         }
 
         private static IAbsentTimesManager _absentTimesManager;
-        private static IAbsentEmployeesManager _absentEmployeeManager;
+        private static IAbsentEmployeesManager _absentEmployeesManager;
 
         private static IAbsentTimesManager AbsentTimesManager => _absentTimesManager ?? (_absentTimesManager = Instance.GetManager<IAbsentTimesManager>());
 
-        private static IAbsentEmployeesManager AbsentEmployeesManager => _absentEmployeeManager ?? (_absentEmployeeManager = Instance.GetManager<IAbsentEmployeesManager>());
+        private static IAbsentEmployeesManager AbsentEmployeesManager => _absentEmployeesManager ?? (_absentEmployeesManager = Instance.GetManager<IAbsentEmployeesManager>());
 
         public override IDictionary<string, EmployeeBase> GetAllEmployeeDictionary(string token, string companyId)
         {
@@ -59,7 +59,7 @@ namespace Lannetra.Service.Intranet.Absence
 
         private static ISet<int> GetEmployedEmployees()
         {
-            var emplyedEmployees = new HashSet<int>();
+            var employedEmployees = new HashSet<int>();
             IDatabaseProvider dbProvider = SessionInstance.Instance.Context.GetProviderInstance("Company");
             string today = DateTime.Today.ToString("yyyy-MM-dd");
             using (IDataReader reader = dbProvider.NewCommand($"SELECT lid_Mitarbeiter FROM LX_MIT_EINAUSTR" +
@@ -71,30 +71,29 @@ namespace Lannetra.Service.Intranet.Absence
                     if (!reader.IsDBNull(0))
                     {
                         int id = reader.GetInt32(0);
-                        emplyedEmployees.Add(id);
+                        employedEmployees.Add(id);
                     }
                 }
             }
-            return emplyedEmployees;
+            return employedEmployees;
         }
         public IList<AbsenceEmployeeBase> GetEmployeeList(string token, string companyId)
         {
             ConnectionManager.CheckRights(token, companyId);
 
-            ISet<int> emplyedEmployees;
+            ISet<int> employedEmployees;
             using (new RequestScope(token, companyId))
             {
                 //it is faster to build a hash containing employees with actual employement ended/notended
-                emplyedEmployees = GetEmployedEmployees();
+                employedEmployees = GetEmployedEmployees();
             }
 
             var result = new List<AbsenceEmployeeBase>();
-            _emloyeeDitionary[token] = GetEmployeeIdOfCurrentUser(token, companyId);
+            _employeeDictionary[token] = GetEmployeeIdOfCurrentUser(token, companyId);
 
             foreach (var companyEmployee in UserDictionary[token].LegalCompanyDictionary[companyId].LegalEmployeeDictionary.Values)
             {
-                var temp = int.Parse(companyEmployee.Id);
-                if (emplyedEmployees.Contains(temp))
+                if (employedEmployees.Contains(int.Parse(companyEmployee.Id)))
                 {
                     result.Add(new AbsenceEmployeeBase(companyEmployee.Id, companyEmployee));
                 }
@@ -295,10 +294,10 @@ namespace Lannetra.Service.Intranet.Absence
 
         private IList<DepartmentBase> GetDepartmentListAssigned(string token)
         {
-            var emloyeeId = _emloyeeDitionary[token];
-            IEnumerable<int> idIds = SessionInstance.Instance.GetManager<IAbsentEmployeesManager>().GetAllVisibleGroupIdsForEmployee(emloyeeId);
+            var employeeId = _employeeDictionary[token];
+            IEnumerable<int> groupIds = SessionInstance.Instance.GetManager<IAbsentEmployeesManager>().GetAllVisibleGroupIdsForEmployee(employeeId);
             var source = AbsentTimesManager.DepartmentList;
-            return idIds.Join(source, x => x, y => y.Id, (_, shortInfo) => new DepartmentBase(shortInfo.Id.ToString(System.Globalization.CultureInfo.InvariantCulture), shortInfo)).ToList();
+            return groupIds.Join(source, x => x, y => y.Id, (_, shortInfo) => new DepartmentBase(shortInfo.Id.ToString(System.Globalization.CultureInfo.InvariantCulture), shortInfo)).ToList();
         }
 
         public IList<DepartmentBase> GetDepartment(string token, string companyId, string employeeId)
@@ -334,7 +333,7 @@ namespace Lannetra.Service.Intranet.Absence
                 var refDate = DateTime.Parse(dateValue, System.Globalization.CultureInfo.InvariantCulture);
                 var intParameter = int.Parse(parameter, System.Globalization.CultureInfo.InvariantCulture);
 
-                foreach (var info in AbsentEmployeesManager.GetAbsentEmployeeListReferenceDate(refDate, _emloyeeDitionary[token], departmentID, (AbsentFunction)intParameter))
+                foreach (var info in AbsentEmployeesManager.GetAbsentEmployeeListReferenceDate(refDate, _employeeDictionary[token], departmentID, (AbsentFunction)intParameter))
                 {
                     result.Add(new AbsentEmployee(info.Id.ToString(System.Globalization.CultureInfo.InvariantCulture), info));
                 }
@@ -352,7 +351,7 @@ namespace Lannetra.Service.Intranet.Absence
 
             if (departmentId > 0)
             {
-                var allowedDepartments = GetDepartment(token, companyId, _emloyeeDitionary[token].ToString()).Select(d => d.Id);
+                var allowedDepartments = GetDepartment(token, companyId, _employeeDictionary[token].ToString()).Select(d => d.Id);
                 if (!allowedDepartments.Contains(departmentId.ToString()))
                 {
                     throw new ArgumentException(string.Format(System.Globalization.CultureInfo.InvariantCulture, "User with token {0} may not access department with id {1}", token, departmentId));
@@ -376,7 +375,7 @@ namespace Lannetra.Service.Intranet.Absence
                 var fromDate = DateTime.Parse(from, System.Globalization.CultureInfo.InvariantCulture);
                 var endDateParsed = DateTime.Parse(endDate, System.Globalization.CultureInfo.InvariantCulture);
 
-                foreach (var info in AbsentEmployeesManager.GetAbsentEmployeeListFromTo(fromDate, endDateParsed, _emloyeeDitionary[token], departmentID, 0))
+                foreach (var info in AbsentEmployeesManager.GetAbsentEmployeeListFromTo(fromDate, endDateParsed, _employeeDictionary[token], departmentID, 0))
                 {
                     result.Add(new AbsentEmployee(info.Id.ToString(System.Globalization.CultureInfo.InvariantCulture), info));
                 }
@@ -399,8 +398,8 @@ namespace Lannetra.Service.Intranet.Absence
                 comment = "- keine -";
             }
 
-            InboxItemV1 temp = ConnectionManager.GetInboxItem(companyId, employeeId, "central", "startseite", itemId);
-            if (temp == null)
+            InboxItemV1 inboxItem = ConnectionManager.GetInboxItem(companyId, employeeId, "central", "startseite", itemId);
+            if (inboxItem == null)
             {
                 return;
             }
@@ -408,7 +407,7 @@ namespace Lannetra.Service.Intranet.Absence
             bool found = false;
 
             //Read the employee information
-            string jsonContentString = temp.Contents;
+            string jsonContentString = inboxItem.Contents;
             string superiorId = GetJsonString(jsonContentString, "superiorId", ref found);
             string oldStatus = GetJsonString(jsonContentString, "status", ref found);
             string oldComment = GetJsonString(jsonContentString, "replyComments", ref found);
@@ -431,10 +430,10 @@ namespace Lannetra.Service.Intranet.Absence
             jsonContentString = ReplaceJsonString(jsonContentString, "status", status);
             jsonContentString = ReplaceJsonString(jsonContentString, foundComment2 ? "replyComments2" : "replyComments", comment);
 
-            RepositoryTools.AddToInbox(new InboxItemV1(temp.Guid, temp.Creation, temp.Modification ?? DateTime.MinValue, "central",
+            RepositoryTools.AddToInbox(new InboxItemV1(inboxItem.Guid, inboxItem.Creation, inboxItem.Modification ?? DateTime.MinValue, "central",
                                                         "Startseite", mycenterType, companyId, employeeId, "0", jsonContentString));
 
-            RepositoryTools.AddToInbox(new InboxItemV1(temp.Guid, temp.Creation, temp.Modification ?? DateTime.MinValue, "absence",
+            RepositoryTools.AddToInbox(new InboxItemV1(inboxItem.Guid, inboxItem.Creation, inboxItem.Modification ?? DateTime.MinValue, "absence",
                                                         "AntraegeBearbeiten", mycenterType, companyId, superiorId, "0", jsonContentString));
 
         }
@@ -632,13 +631,13 @@ namespace Lannetra.Service.Intranet.Absence
             }
             ValidateUserAccessForDayDutyTimes(token, companyId, dts);
 
-            var temp = Instance.Kernel.GetService<Lannetra.AbsentTimes.ComponentsBridge.Calculation.IAllocatedTimeComputationMyCenter>()
+            var error = Instance.Kernel.GetService<Lannetra.AbsentTimes.ComponentsBridge.Calculation.IAllocatedTimeComputationMyCenter>()
                                .WriteDutyTimesOnePerDayPublished(dts);
-            if (string.IsNullOrEmpty(temp))
+            if (string.IsNullOrEmpty(error))
             {
                 return "ok";
             }
-            return temp;
+            return error;
         }
 
         private static void ValidateUserAccessForDayDutyTimes(string token, string companyId, IList<DayDutyTime> dts)
