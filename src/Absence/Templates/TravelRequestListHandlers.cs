@@ -68,14 +68,14 @@ namespace Lannetra.Service.Intranet.Absence.Templates
 
         private static string GetRequests(UriTemplateMatch match, NameValueCollection boundVariables)
         {
-            var tokenComanyEmployee = new TokenComanyEmployee(match);
-            ConnectionManager.CheckRights(tokenComanyEmployee.token, tokenComanyEmployee.company, tokenComanyEmployee.usersEmployee);
+            var tokenCompanyEmployee = new TokenComanyEmployee(match);
+            ConnectionManager.CheckRights(tokenCompanyEmployee.token, tokenCompanyEmployee.company, tokenCompanyEmployee.usersEmployee);
 
             List<InboxItemV2Travel> requestList = new List<InboxItemV2Travel>();
             var asSuperior = bool.Parse(boundVariables["asSuperior"]);
-            using (new RequestScope(tokenComanyEmployee.token, tokenComanyEmployee.company))
+            using (new RequestScope(tokenCompanyEmployee.token, tokenCompanyEmployee.company))
             {
-                IList<ITravelRequestInfo> requests = TravelExpensesManager.GetTravelRequestsByEmployee(tokenComanyEmployee.usersEmployeeId, asSuperior);
+                IList<ITravelRequestInfo> requests = TravelExpensesManager.GetTravelRequestsByEmployee(tokenCompanyEmployee.usersEmployeeId, asSuperior);
                 CreateDataContractObjectsFromRequests(asSuperior, requestList, requests);
                 return requestList.SerializeToJson();
             }
@@ -83,19 +83,19 @@ namespace Lannetra.Service.Intranet.Absence.Templates
 
         private static string RequestsJustOne(UriTemplateMatch match, NameValueCollection boundVariables)
         {
-            var tokenComanyEmployee = new TokenComanyEmployee(match);
-            ConnectionManager.CheckRights(tokenComanyEmployee.token, tokenComanyEmployee.company, tokenComanyEmployee.usersEmployee);
+            var tokenCompanyEmployee = new TokenComanyEmployee(match);
+            ConnectionManager.CheckRights(tokenCompanyEmployee.token, tokenCompanyEmployee.company, tokenCompanyEmployee.usersEmployee);
 
             List<InboxItemV2Travel> requestList = new List<InboxItemV2Travel>();
-            using (new RequestScope(tokenComanyEmployee.token, tokenComanyEmployee.company))
+            using (new RequestScope(tokenCompanyEmployee.token, tokenCompanyEmployee.company))
             {
                 IList<ITravelRequestInfo> list = new List<ITravelRequestInfo>();
-                ITravelRequestInfo requests = TravelExpensesManager.GetTravelRequestInfoByGuid(boundVariables["guid"]);
-                if (requests == null)
+                ITravelRequestInfo request = TravelExpensesManager.GetTravelRequestInfoByGuid(boundVariables["guid"]);
+                if (request == null)
                 {
                     return requestList.SerializeToJson();
                 }
-                list.Add(requests);
+                list.Add(request);
                 CreateDataContractObjectsFromRequests(true, requestList, list);
                 return requestList.SerializeToJson();
             }
@@ -183,19 +183,19 @@ namespace Lannetra.Service.Intranet.Absence.Templates
 
         private static string WriteTripRequest(UriTemplateMatch match, NameValueCollection boundVariables)
         {
-            var tokenComanyEmployee = new TokenComanyEmployee(match);
-            ConnectionManager.CheckRights(tokenComanyEmployee.token, tokenComanyEmployee.company, tokenComanyEmployee.usersEmployee);
+            var tokenCompanyEmployee = new TokenComanyEmployee(match);
+            ConnectionManager.CheckRights(tokenCompanyEmployee.token, tokenCompanyEmployee.company, tokenCompanyEmployee.usersEmployee);
 
-            int employeeId = tokenComanyEmployee.usersEmployeeId;
+            int employeeId = tokenCompanyEmployee.usersEmployeeId;
             int tripId = int.Parse(boundVariables["tripId"], CultureInfo.InvariantCulture);
             int superiorId = int.Parse(boundVariables["superiorId"], CultureInfo.InvariantCulture);
 
-            using (new RequestScope(tokenComanyEmployee.token, tokenComanyEmployee.company))
+            using (new RequestScope(tokenCompanyEmployee.token, tokenCompanyEmployee.company))
             {
                 var foundRequest = TravelExpensesManager.GetTravelRequestInfoByTravelId(tripId);
                 if (foundRequest != null)
                 {
-                    TravelExpensesManager.UpdateTripRequestChangeStatus(foundRequest.Guid, 1, ConnectionManager.UserDictionary[tokenComanyEmployee.token].Name);
+                    TravelExpensesManager.UpdateTripRequestChangeStatus(foundRequest.Guid, 1, ConnectionManager.UserDictionary[tokenCompanyEmployee.token].Name);
                     return "ok".SerializeToJson();
                 }
 
@@ -208,7 +208,7 @@ namespace Lannetra.Service.Intranet.Absence.Templates
                     newRequest.SuperiorId = (superiorId > 0 ? superiorId : employeeId);
                     newRequest.Guid = Guid.NewGuid().ToString("N");
                     newRequest.CreatedDate = newRequest.ModifiedDate = DateTime.Now;
-                    newRequest.CreatedBy = newRequest.ModifiedBy = ConnectionManager.UserDictionary[tokenComanyEmployee.token].Name;
+                    newRequest.CreatedBy = newRequest.ModifiedBy = ConnectionManager.UserDictionary[tokenCompanyEmployee.token].Name;
                     newRequest.Save();
                 }
 
@@ -218,24 +218,24 @@ namespace Lannetra.Service.Intranet.Absence.Templates
 
         private static string WriteStateTripRequest(UriTemplateMatch match, NameValueCollection boundVariables)
         {
-            var tokenComanyEmployee = new TokenComanyEmployee(match);
-            ConnectionManager.CheckRights(tokenComanyEmployee.token, tokenComanyEmployee.company, tokenComanyEmployee.usersEmployee);
+            var tokenCompanyEmployee = new TokenComanyEmployee(match);
+            ConnectionManager.CheckRights(tokenCompanyEmployee.token, tokenCompanyEmployee.company, tokenCompanyEmployee.usersEmployee);
 
-            using (new RequestScope(tokenComanyEmployee.token, tokenComanyEmployee.company))
+            using (new RequestScope(tokenCompanyEmployee.token, tokenCompanyEmployee.company))
             {
-                TravelExpensesManager.UpdateTripRequestChangeStatus(boundVariables["guid"], int.Parse(boundVariables["requestState"], CultureInfo.InvariantCulture), ConnectionManager.UserDictionary[tokenComanyEmployee.token].Name);
+                TravelExpensesManager.UpdateTripRequestChangeStatus(boundVariables["guid"], int.Parse(boundVariables["requestState"], CultureInfo.InvariantCulture), ConnectionManager.UserDictionary[tokenCompanyEmployee.token].Name);
                 return "ok".SerializeToJson();
             }
         }
 
         private static string WriteSuperiorTripRequest(UriTemplateMatch match, NameValueCollection boundVariables)
         {
-            var tokenComanyEmployee = new TokenComanyEmployee(match);
-            ConnectionManager.CheckRights(tokenComanyEmployee.token, tokenComanyEmployee.company, tokenComanyEmployee.usersEmployee);
+            var tokenCompanyEmployee = new TokenComanyEmployee(match);
+            ConnectionManager.CheckRights(tokenCompanyEmployee.token, tokenCompanyEmployee.company, tokenCompanyEmployee.usersEmployee);
 
-            using (new RequestScope(tokenComanyEmployee.token, tokenComanyEmployee.company))
+            using (new RequestScope(tokenCompanyEmployee.token, tokenCompanyEmployee.company))
             {
-                TravelExpensesManager.UpdateTripRequestSuperior(boundVariables["guid"], int.Parse(boundVariables["superiorId"], CultureInfo.InvariantCulture), ConnectionManager.UserDictionary[tokenComanyEmployee.token].Name);
+                TravelExpensesManager.UpdateTripRequestSuperior(boundVariables["guid"], int.Parse(boundVariables["superiorId"], CultureInfo.InvariantCulture), ConnectionManager.UserDictionary[tokenCompanyEmployee.token].Name);
                 return "ok".SerializeToJson();
             }
         }

@@ -27,24 +27,24 @@ namespace Lannetra.Service.Intranet.Absence.Templates
 
         private static string CreateDutyTimeRequest(UriTemplateMatch match, NameValueCollection boundVariables)
         {
-            var tokenComanyEmployee = new TokenComanyEmployee(match);
-            ConnectionManager.CheckRights(tokenComanyEmployee.token, tokenComanyEmployee.company, tokenComanyEmployee.usersEmployee);
+            var tokenCompanyEmployee = new TokenComanyEmployee(match);
+            ConnectionManager.CheckRights(tokenCompanyEmployee.token, tokenCompanyEmployee.company, tokenCompanyEmployee.usersEmployee);
 
-            using (new RequestScope(tokenComanyEmployee.token, tokenComanyEmployee.company))
+            using (new RequestScope(tokenCompanyEmployee.token, tokenCompanyEmployee.company))
             {
-                var managerClass = SessionInstance.Instance.GetManager<ISollzeitAntragEntityManager>();
-                using (ISollzeitAntrag newRequest = managerClass.CreateSollzeitAntrag())
+                var manager = SessionInstance.Instance.GetManager<ISollzeitAntragEntityManager>();
+                using (ISollzeitAntrag newRequest = manager.CreateSollzeitAntrag())
                 {
                     newRequest.Von = DateTime.Parse(boundVariables["von"], CultureInfo.InvariantCulture);
                     newRequest.Bis = DateTime.Parse(boundVariables["bis"], CultureInfo.InvariantCulture);
-                    newRequest.MitarbeiterId = tokenComanyEmployee.usersEmployeeId;
+                    newRequest.MitarbeiterId = tokenCompanyEmployee.usersEmployeeId;
                     var superior = int.Parse(boundVariables["superior"], CultureInfo.InvariantCulture);
-                    newRequest.VorgesetzterId = (superior > 0 ? superior : tokenComanyEmployee.usersEmployeeId);
+                    newRequest.VorgesetzterId = (superior > 0 ? superior : tokenCompanyEmployee.usersEmployeeId);
                     newRequest.StatusId = 1;
                     newRequest.Guid = Guid.NewGuid().ToString("N");
                     newRequest.ErstelltAm = DateTime.Now;
                     newRequest.GeaendertAm = DateTime.Now;
-                    newRequest.UserErstellt = newRequest.UserGeaendert = ConnectionManager.UserDictionary[tokenComanyEmployee.token].Name;
+                    newRequest.UserErstellt = newRequest.UserGeaendert = ConnectionManager.UserDictionary[tokenCompanyEmployee.token].Name;
                     newRequest.Save();
                 }
                 return "ok".SerializeToJson();
@@ -53,24 +53,24 @@ namespace Lannetra.Service.Intranet.Absence.Templates
 
         private static string ChangeSuperiorOfDutyTimeRequest(UriTemplateMatch match, NameValueCollection boundVariables)
         {
-            var tokenComanyEmployee = new TokenComanyEmployee(match);
-            ConnectionManager.CheckRights(tokenComanyEmployee.token, tokenComanyEmployee.company, tokenComanyEmployee.usersEmployee);
+            var tokenCompanyEmployee = new TokenComanyEmployee(match);
+            ConnectionManager.CheckRights(tokenCompanyEmployee.token, tokenCompanyEmployee.company, tokenCompanyEmployee.usersEmployee);
 
-            using (new RequestScope(tokenComanyEmployee.token, tokenComanyEmployee.company))
+            using (new RequestScope(tokenCompanyEmployee.token, tokenCompanyEmployee.company))
             {
                 var manager = SessionInstance.Instance.GetManager<ISollzeitAntragEntityManager>();
                 var guid = boundVariables["guid"];
                 var superiorId = int.Parse(boundVariables["superior"]);
                 using (var readRequest = manager.LoadItemByGuid(guid))
                 {
-                    if (readRequest.MitarbeiterId != tokenComanyEmployee.usersEmployeeId && readRequest.VorgesetzterId != tokenComanyEmployee.usersEmployeeId)
-                        throw new ArgumentException(String.Format(CultureInfo.InvariantCulture, "User with token {0} may not change superior of request with id {1}", tokenComanyEmployee.token, guid));
+                    if (readRequest.MitarbeiterId != tokenCompanyEmployee.usersEmployeeId && readRequest.VorgesetzterId != tokenCompanyEmployee.usersEmployeeId)
+                        throw new ArgumentException(String.Format(CultureInfo.InvariantCulture, "User with token {0} may not change superior of request with id {1}", tokenCompanyEmployee.token, guid));
 
                     if (readRequest.VorgesetzterId != superiorId)
                     {
                         readRequest.VorgesetzterId = superiorId;
                         readRequest.GeaendertAm = DateTime.Now;
-                        readRequest.UserGeaendert = ConnectionManager.UserDictionary[tokenComanyEmployee.token].Name;
+                        readRequest.UserGeaendert = ConnectionManager.UserDictionary[tokenCompanyEmployee.token].Name;
                         readRequest.Save();
                     }
                 }
@@ -80,23 +80,23 @@ namespace Lannetra.Service.Intranet.Absence.Templates
 
         private static string ChangeStateOfDutyTimeRequest(UriTemplateMatch match, NameValueCollection boundVariables)
         {
-            var tokenComanyEmployee = new TokenComanyEmployee(match);
-            ConnectionManager.CheckRights(tokenComanyEmployee.token, tokenComanyEmployee.company, tokenComanyEmployee.usersEmployee);
+            var tokenCompanyEmployee = new TokenComanyEmployee(match);
+            ConnectionManager.CheckRights(tokenCompanyEmployee.token, tokenCompanyEmployee.company, tokenCompanyEmployee.usersEmployee);
 
-            using (new RequestScope(tokenComanyEmployee.token, tokenComanyEmployee.company))
+            using (new RequestScope(tokenCompanyEmployee.token, tokenCompanyEmployee.company))
             {
                 var manager = SessionInstance.Instance.GetManager<ISollzeitAntragEntityManager>();
                 var guid = boundVariables["guid"];
                 var newState = int.Parse(boundVariables["newState"]);
                 using (var readRequest = manager.LoadItemByGuid(guid))
                 {
-                    if (readRequest.VorgesetzterId != tokenComanyEmployee.usersEmployeeId)
-                        throw new ArgumentException(String.Format(CultureInfo.InvariantCulture, "User with token {0} may not change state of request with id {1}", tokenComanyEmployee.token, guid));
+                    if (readRequest.VorgesetzterId != tokenCompanyEmployee.usersEmployeeId)
+                        throw new ArgumentException(String.Format(CultureInfo.InvariantCulture, "User with token {0} may not change state of request with id {1}", tokenCompanyEmployee.token, guid));
 
                     if (readRequest.StatusId != newState)
                     {
                         readRequest.GeaendertAm = DateTime.Now;
-                        readRequest.UserGeaendert = ConnectionManager.UserDictionary[tokenComanyEmployee.token].Name;
+                        readRequest.UserGeaendert = ConnectionManager.UserDictionary[tokenCompanyEmployee.token].Name;
                         readRequest.StatusId = newState;
                         readRequest.Save();
                     }
@@ -107,15 +107,15 @@ namespace Lannetra.Service.Intranet.Absence.Templates
 
         private static string GetSollzeitAntragQueryEntities(UriTemplateMatch match, NameValueCollection boundVariables)
         {
-            var tokenComanyEmployee = new TokenComanyEmployee(match);
-            ConnectionManager.CheckRights(tokenComanyEmployee.token, tokenComanyEmployee.company, tokenComanyEmployee.usersEmployee);
+            var tokenCompanyEmployee = new TokenComanyEmployee(match);
+            ConnectionManager.CheckRights(tokenCompanyEmployee.token, tokenCompanyEmployee.company, tokenCompanyEmployee.usersEmployee);
 
-            using (new RequestScope(tokenComanyEmployee.token, tokenComanyEmployee.company))
+            using (new RequestScope(tokenCompanyEmployee.token, tokenCompanyEmployee.company))
             {
                 var asSuperior = !bool.Parse(boundVariables["asEmployee"]);
                 var manager = SessionInstance.Instance.GetManager<ISollzeitAntragEntityManager>();
 
-                var requests = manager.ReadSollzeitAntragQueryEnties(tokenComanyEmployee.usersEmployeeId, asSuperior);
+                var requests = manager.ReadSollzeitAntragQueryEnties(tokenCompanyEmployee.usersEmployeeId, asSuperior);
 
                 var requestList = new List<InboxItemV2>();
 
