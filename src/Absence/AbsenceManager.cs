@@ -613,7 +613,7 @@ namespace Lannetra.Service.Intranet.Absence
             {
                 var employeeIdInt = ValidateUserAccessForDutyTimes(token, companyId, employeeId, date);
                 var workingTimeAccount = Instance.Kernel.GetService<Lannetra.AbsentTimes.ComponentsBridge.Calculation.IWorkingTimeAccountCalculation>().CalculateWorkingTimeAccount(employeeIdInt, date);
-                return new Tallatix.BusinessComponents.AbsentTimes.Objects.WorkingTimeBalance { BalanceInMinutes = workingTimeAccount.BalanceInMinutes, TheDay = date };
+                return new WorkingTimeBalance { BalanceInMinutes = workingTimeAccount.BalanceInMinutes, TheDay = date };
             }
         }
 

@@ -16,7 +16,7 @@ namespace Lannetra.Service.Intranet.Absence
         {
             if (DatabaseSessionManager.GlobalProvider == null)
                 return;
-            IDatabaseProvider globalNew = (IDatabaseProvider)((ICloneable)DatabaseSessionManager.GlobalProvider).Clone();
+            IDatabaseProvider globalNew = (IDatabaseProvider)DatabaseSessionManager.GlobalProvider.Clone();
             EntityContextScope.Current.SetProviderInstance(globalNew);
             DatabaseSessionManager.OpenPermanentConnection("global", globalNew);
             this._globalConnection = new DatabaseConnectionScope(globalNew);

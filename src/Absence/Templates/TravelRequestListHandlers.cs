@@ -26,7 +26,7 @@ namespace Lannetra.Service.Intranet.Absence.Templates
             get
             {
                 if (_travelExpensesManager == null)
-                    _travelExpensesManager = Tallatix.BusinessComponents.Core.Objects.SessionInstance.Instance.GetManager<ITravelExpensesManager>();
+                    _travelExpensesManager = SessionInstance.Instance.GetManager<ITravelExpensesManager>();
                 return _travelExpensesManager;
             }
         }
@@ -37,7 +37,7 @@ namespace Lannetra.Service.Intranet.Absence.Templates
             get
             {
                 if (_travelDocumentManager == null)
-                    _travelDocumentManager = Tallatix.BusinessComponents.Core.Objects.SessionInstance.Instance.GetManager<ITravelDocumentManager>();
+                    _travelDocumentManager = SessionInstance.Instance.GetManager<ITravelDocumentManager>();
                 return _travelDocumentManager;
             }
         }
@@ -103,10 +103,9 @@ namespace Lannetra.Service.Intranet.Absence.Templates
 
         private static T Deserialize<T>(string json)
         {
-            T obj = Activator.CreateInstance<T>();
             using (MemoryStream ms = new MemoryStream(Encoding.Unicode.GetBytes(json)))
             {
-                return (T)(new DataContractJsonSerializer(obj.GetType()).ReadObject(ms));
+                return (T)new DataContractJsonSerializer(typeof(T)).ReadObject(ms);
             }
         }
 
