@@ -59,13 +59,13 @@ namespace Lannetra.Service.Intranet.Connection.Templates
             try
             {
                 TokenComanyEmployee tce = new TokenComanyEmployee(match);
-                string readThat1 = boundVariables["readThat1"];
-                string readThat2 = boundVariables["readThat2"];
+                string domain = boundVariables["readThat1"];
+                string area = boundVariables["readThat2"];
                 string guid = boundVariables["guid"];
 
                 ConnectionManager.ValidateUserAccessForAbsenceRequest(tce.token, tce.company, guid, true, tce.usersEmployee);
 
-				InboxItemV1 item1 = RepositoryTools.StaticGetInboxItem(tce.company, tce.usersEmployee, readThat1, readThat2, guid);
+				InboxItemV1 item1 = RepositoryTools.StaticGetInboxItem(tce.company, tce.usersEmployee, domain, area, guid);
 
                 string contents = item1.Contents;
                 HandleFailureFromChangeset511649(ref contents);
